@@ -5,8 +5,6 @@ using System.Xml.Serialization;
 
 namespace Firewood
 {
-    public enum UIControlType { None, StateMachine, Animation, BasicParticles, PathParticles } 
-
     public abstract class BaseTemplate
     {
         public string Key { get; set; }

@@ -355,6 +355,8 @@ namespace Firewood
 
 		public ParticleSystemTemplate template;
 
+		public string Key { get { return template.Key; } }
+
 		/// <summary>
 		/// Rerolls every particle from the template. Requires template and Sprite to be set.
 		/// </summary>

@@ -49,6 +49,10 @@ namespace Firewood
         /// <summary>
         /// Bound to UIAnimSelect.
         /// </summary>
-        StateMachine
+        StateMachine,
+
+        Float,
+
+        InGameDropdown
     }
 }

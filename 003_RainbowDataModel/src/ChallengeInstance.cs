@@ -1,6 +1,5 @@
 using Firewood;
 using System;
-using Firewood.Controllers;
 
 namespace RainbowDataModel
 {

@@ -1,8 +1,5 @@
 using Firewood;
 using System;
-using Firewood.Controllers;
-using Firewood.Extensions;
-using UnityEngine;
 
 namespace RainbowDataModel
 {

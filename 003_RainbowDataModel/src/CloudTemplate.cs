@@ -1,4 +1,3 @@
-using Firewood.Extensions;
 using Firewood;
 
 namespace RainbowDataModel

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Firewood;
-using Firewood.Extensions;
-using UnityEngine;
 
 namespace RainbowDataModel
 {

@@ -1,6 +1,4 @@
 using Firewood;
-using Firewood.Extensions;
-using UnityEngine;
 
 namespace RainbowDataModel
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Firewood.Extensions;
 using Firewood;
 
 namespace RainbowDataModel

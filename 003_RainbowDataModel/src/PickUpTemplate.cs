@@ -1,6 +1,4 @@
-using Firewood.Extensions;
 using Firewood;
-using UnityEngine;
 
 namespace RainbowDataModel
 {

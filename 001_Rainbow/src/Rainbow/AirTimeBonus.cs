@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -114,7 +113,7 @@ namespace Rainbow
                 FillsInThisAir = 0;
                 // Progress on the triple-streak challenge is tied to a single airborne stretch and
                 // clears on every takeoff and landing.
-                Core.challengeManager.ClearProgressOnSpecificType(RainbowDataModel.ChallengeTypes.AirStreakTriple);
+                Core.challengeManager.ClearProgressOnSpecificType(global::RainbowDataModel.ChallengeTypes.MaxAirtimeOfX);
             }
             isFilling = isInAir;
             if (isFilling)
@@ -153,7 +152,7 @@ namespace Rainbow
                     ProgressBarIndex = 0;
                     FillsInThisAir++; //increase the amount of streaks in this air
                     LifeThisFrame = AmountOfLifePerFill;
-                    Core.challengeManager.IncrimentChallenge(RainbowDataModel.ChallengeTypes.AirStreakTriple, 1f);
+                    Core.challengeManager.IncrimentChallenge(global::RainbowDataModel.ChallengeTypes.MaxAirtimeOfX, 1f);
                 }
             }
             if (isTransferring)

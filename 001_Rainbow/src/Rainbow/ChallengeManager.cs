@@ -4,7 +4,7 @@ namespace Rainbow
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Content;
     using Microsoft.Xna.Framework.Graphics;
-    using RainbowDataModel;
+    using global::RainbowDataModel;
     using System;
     using System.Collections.Generic;
 
@@ -910,6 +910,11 @@ namespace Rainbow
             {
                 return this.key;
             }
+        }
+
+        public ChallengeTemplate ToTemplate(string key)
+        {
+            throw new NotSupportedException();
         }
     }
 }

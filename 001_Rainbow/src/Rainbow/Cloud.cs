@@ -446,6 +446,13 @@ namespace Rainbow
             return cloud;
         }
 
+        public CloudTemplate ToTemplate(string key)
+        {
+            throw new NotSupportedException();
+        }
+
+        public string Key { get { return key; } }
+
         #endregion
     }
 }

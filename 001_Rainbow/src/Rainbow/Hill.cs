@@ -309,6 +309,11 @@ namespace Rainbow
         private string key;
         public string Key { get { return key; } }
 
+        public HillTemplate ToTemplate(string key)
+        {
+            throw new NotSupportedException();
+        }
+
         #endregion
     }
 }

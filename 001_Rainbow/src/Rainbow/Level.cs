@@ -206,7 +206,7 @@ namespace Rainbow
                         // Tornadoes go only on the first curve of a pair. Speed boosts and oil go
                         // only on the second. A power-up on the wrong curve of its pair is
                         // dropped.
-                        if (pu.Type == Hill.PowerUpType.SpeedBoost && !isReversed)
+                        if (pu.Type == Hill.PowerUpType.Speed && !isReversed)
                         {
                             key = "SpeedBoostPowerUp";
                         }
@@ -430,8 +430,8 @@ namespace Rainbow
 
                     // Only ordinary pickups reach this point, so power-ups never count toward
                     // challenges or the eaten total.
-                    Core.challengeManager.IncrimentChallenge(ChallengeTypes.Collect, 1.0f);
-                    Core.challengeManager.IncrimentChallenge(ChallengeTypes.PullUp, 1.0f);
+                    Core.challengeManager.IncrimentChallenge(ChallengeTypes.EatXTotalPeople, 1.0f);
+                    Core.challengeManager.IncrimentChallenge(ChallengeTypes.EatXPeopleUsingTornado, 1.0f);
                     Core.userData.savegameData.totalPeopleEaten += 1;
                 }
                 else if (Vector3.Distance(cloud.Position, pu.Position) < pu.pickUpDistance)

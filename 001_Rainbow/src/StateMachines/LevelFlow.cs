@@ -618,26 +618,26 @@ namespace StateMachines
 
             //scoring and challenges
 
-            Core.challengeManager.IncrimentChallenge(ChallengeTypes.DistanceTraveled, (distance - prevDistance) / 100.0f);
+            Core.challengeManager.IncrimentChallenge(ChallengeTypes.GetXTotalDistance, (distance - prevDistance) / 100.0f);
 
             // The health-band and "no X" challenges are cleared the moment their condition breaks,
             // so only unbroken stretches count toward them.
             if ((cloud.life / GameParams.Active.MaxLife) > GameParams.Active.HighHealthPercent)
             {
-                Core.challengeManager.IncrimentChallenge(ChallengeTypes.PowerUpDistance, (distance - prevDistance) / 100.0f);
+                Core.challengeManager.IncrimentChallenge(ChallengeTypes.TravelXWithHighHealth, (distance - prevDistance) / 100.0f);
             }
             else
             {
-                Core.challengeManager.ClearProgressOnSpecificType(ChallengeTypes.PowerUpDistance);
+                Core.challengeManager.ClearProgressOnSpecificType(ChallengeTypes.TravelXWithHighHealth);
             }
 
             if ((cloud.life / GameParams.Active.MaxLife) < GameParams.Active.LowHealthPercent)
             {
-                Core.challengeManager.IncrimentChallenge(ChallengeTypes.WeakDistance, (distance - prevDistance) / 100.0f);
+                Core.challengeManager.IncrimentChallenge(ChallengeTypes.TravelXWithLowHealth, (distance - prevDistance) / 100.0f);
             }
             else
             {
-                Core.challengeManager.ClearProgressOnSpecificType(ChallengeTypes.WeakDistance);
+                Core.challengeManager.ClearProgressOnSpecificType(ChallengeTypes.TravelXWithLowHealth);
             }
 
 
@@ -652,38 +652,38 @@ namespace StateMachines
             }
             if (allAngelsActive)
             {
-                Core.challengeManager.IncrimentChallenge(ChallengeTypes.AllAngels, (distance - prevDistance) / 100.0f);
+                Core.challengeManager.IncrimentChallenge(ChallengeTypes.TravelXWith3Angels, (distance - prevDistance) / 100.0f);
             }
             else
             {
-                Core.challengeManager.ClearProgressOnSpecificType(ChallengeTypes.AllAngels);
+                Core.challengeManager.ClearProgressOnSpecificType(ChallengeTypes.TravelXWith3Angels);
             }
 
             if (!isAnyCloudTouchesThisRound)
             {
-                Core.challengeManager.IncrimentChallenge(ChallengeTypes.NoCloudTouches, (distance - prevDistance) / 100.0f);
+                Core.challengeManager.IncrimentChallenge(ChallengeTypes.ReachXWithoutCloudTouches, (distance - prevDistance) / 100.0f);
             }
             else
             {
-                Core.challengeManager.ClearProgressOnSpecificType(ChallengeTypes.NoCloudTouches);
+                Core.challengeManager.ClearProgressOnSpecificType(ChallengeTypes.ReachXWithoutCloudTouches);
             }
 
             if (!isAnyGroundSmashesThisRound)
             {
-                Core.challengeManager.IncrimentChallenge(ChallengeTypes.NoGroundSmashes, (distance - prevDistance) / 100.0f);
+                Core.challengeManager.IncrimentChallenge(ChallengeTypes.ReachXWithoutGroundSmashing, (distance - prevDistance) / 100.0f);
             }
             else
             {
-                Core.challengeManager.ClearProgressOnSpecificType(ChallengeTypes.NoGroundSmashes);
+                Core.challengeManager.ClearProgressOnSpecificType(ChallengeTypes.ReachXWithoutGroundSmashing);
             }
 
             if (!isAnyPowerUpsThisRound)
             {
-                Core.challengeManager.IncrimentChallenge(ChallengeTypes.NoPowerups, (distance - prevDistance) / 100.0f);
+                Core.challengeManager.IncrimentChallenge(ChallengeTypes.ReachXWithoutPowerUps, (distance - prevDistance) / 100.0f);
             }
             else
             {
-                Core.challengeManager.ClearProgressOnSpecificType(ChallengeTypes.NoPowerups);
+                Core.challengeManager.ClearProgressOnSpecificType(ChallengeTypes.ReachXWithoutPowerUps);
             }
 
 
@@ -831,7 +831,7 @@ namespace StateMachines
                             if (numTimesLeftGroundBeforeCloudTouch > 1)
                             {
                                 currentCloudTouchesInARow = 0;
-                                Core.challengeManager.ClearProgressOnSpecificType(ChallengeTypes.DoubleCloudTouches);
+                                Core.challengeManager.ClearProgressOnSpecificType(ChallengeTypes.GetXCloudTouchesInARow);
                             }
                         }
                     }
@@ -848,10 +848,10 @@ namespace StateMachines
                     Core.SetRumble(200, 0.0f, 0.5f);
 
                     //increment challenges
-                    Core.challengeManager.IncrimentChallenge(ChallengeTypes.CloudTouch, 1);
+                    Core.challengeManager.IncrimentChallenge(ChallengeTypes.CloudTouchXTimes, 1);
                     // DoubleCloudTouches keeps growing until two takeoffs pass without a touch or
                     // the run ends.
-                    Core.challengeManager.IncrimentChallenge(ChallengeTypes.DoubleCloudTouches, 1);
+                    Core.challengeManager.IncrimentChallenge(ChallengeTypes.GetXCloudTouchesInARow, 1);
                     currentCloudTouchesInARow ++;
                     numTimesLeftGroundBeforeCloudTouch = 0;
                     isAnyCloudTouchesThisRound = true;
@@ -1115,7 +1115,7 @@ namespace StateMachines
 
                 //challenges
                 isAnyPowerUpsThisRound = true;
-                Core.challengeManager.IncrimentChallenge(ChallengeTypes.AnyPowerUp, 1);
+                Core.challengeManager.IncrimentChallenge(ChallengeTypes.SmashXPowerUps, 1);
 
                 //particle effect
                 cloud.OilExplosionParticle(pu.Position);
@@ -1152,7 +1152,7 @@ namespace StateMachines
 
                 //challenges
                 isAnyPowerUpsThisRound = true;
-                Core.challengeManager.IncrimentChallenge(ChallengeTypes.AnyPowerUp, 1);
+                Core.challengeManager.IncrimentChallenge(ChallengeTypes.SmashXPowerUps, 1);
 
                 //particle effect
                 cloud.SpeedBoostExplosionParticle(pu.Position);
@@ -1177,7 +1177,7 @@ namespace StateMachines
 
                 //challenges
                 isAnyPowerUpsThisRound = true;
-                Core.challengeManager.IncrimentChallenge(ChallengeTypes.AnyPowerUp, 1);
+                Core.challengeManager.IncrimentChallenge(ChallengeTypes.SmashXPowerUps, 1);
 
                 //particle effect
                 cloud.BlimpExplosionParticle(pu.Position);
@@ -1201,11 +1201,11 @@ namespace StateMachines
                 pu.TriggerCollection(100);
 
                 //challenges
-                Core.challengeManager.IncrimentChallenge(ChallengeTypes.Beople, 1);
+                Core.challengeManager.IncrimentChallenge(ChallengeTypes.EatXTotalPeople, 1);
                 // People eaten while stuck in oil also count toward the oil-slick challenge.
                 if (isStuckToGround)
                 {
-                    Core.challengeManager.IncrimentChallenge(ChallengeTypes.BeopleOilSlick, 1);
+                    Core.challengeManager.IncrimentChallenge(ChallengeTypes.EatXPeopleUsingOil, 1);
                 }
                 Core.userData.savegameData.totalPeopleEaten++;
             }
@@ -1269,7 +1269,7 @@ namespace StateMachines
             cloud.life += pu.life;
             Core.userData.savegameData.totalPeopleEaten++;
 
-            Core.challengeManager.IncrimentChallenge(ChallengeTypes.Beople, 1);
+            Core.challengeManager.IncrimentChallenge(ChallengeTypes.EatXTotalPeople, 1);
         }
 
         //allows the visual animations to happen
@@ -1309,8 +1309,8 @@ namespace StateMachines
                             cloud.life += pu.life;
 
                             //challenge
-                            Core.challengeManager.IncrimentChallenge(ChallengeTypes.AngelSaves, 1);
-                            Core.challengeManager.IncrimentChallenge(ChallengeTypes.Beople, 1);
+                            Core.challengeManager.IncrimentChallenge(ChallengeTypes.AngelsEatXPeople, 1);
+                            Core.challengeManager.IncrimentChallenge(ChallengeTypes.EatXTotalPeople, 1);
                             Core.userData.savegameData.totalPeopleEaten++;
                         }
                     }
@@ -2134,8 +2134,8 @@ namespace StateMachines
             // All sound instances are silenced, including the power-up loops.
             SoundManager.SilenceAllSoundInstances();
             // Single-run and double-touch challenges don't carry over a death.
-            Core.challengeManager.ClearProgressOnSpecificType(ChallengeTypes.BeopleSingleRun);
-            Core.challengeManager.ClearProgressOnSpecificType(ChallengeTypes.DoubleCloudTouches);
+            Core.challengeManager.ClearProgressOnSpecificType(ChallengeTypes.EatXTotalPeople);
+            Core.challengeManager.ClearProgressOnSpecificType(ChallengeTypes.GetXCloudTouchesInARow);
             Core.SetRumble(200, 0.3f, 1.0f);
         }
 

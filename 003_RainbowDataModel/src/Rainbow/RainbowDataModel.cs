@@ -1,5 +1,4 @@
 using Firewood;
-using Firewood.Controllers;
 
 namespace Rainbow
 {
