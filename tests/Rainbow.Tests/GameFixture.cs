@@ -121,6 +121,31 @@ namespace Rainbow.Tests
 
         public LevelFlow Level { get { return Do(() => Field<LevelFlow>(Flow, "levelState")); } }
 
+        /// <summary>
+        /// Brings the game back to the main menu with its buttons in, from wherever a test left it:
+        /// a level is told to leave for the menu, a sub-screen takes the way back it already has.
+        /// </summary>
+        public void ToMainMenu()
+        {
+            WaitUntil(() =>
+            {
+                string state = StateName(Game.gameFlowSM);
+                if (state == "Level")
+                    Field<LevelFlow>(Flow, "levelState").IsMainMenu = true;
+                else if (state == "ResetChallengesConfirmation")
+                    SetField(Flow, "goToChallengePostReset", true);
+                else if (state != "MainMenu")
+                    SetField(Flow, "goToMainMenu", true);
+                return state == "MainMenu";
+            });
+            if (Do(() => Core.isWaitingForInput))
+            {
+                Tap(Start);
+                WaitUntil(() => !Core.isWaitingForInput);
+            }
+            WaitUntil(() => Field<UIButton>(Flow, "quitButton").transitionTimer.IsDone);
+        }
+
         public static T Field<T>(object owner, string name)
         {
             return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(owner);

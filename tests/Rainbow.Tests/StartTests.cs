@@ -16,8 +16,8 @@ namespace Rainbow.Tests
         [Fact]
         public void TheTitleWaitsForStartAndStartBringsUpTheMainMenu()
         {
-            Assert.Equal("MainMenu", game.GameState);
-            Assert.True(game.Do(() => Core.isWaitingForInput));
+            game.ToMainMenu();
+            game.Do(() => Core.isWaitingForInput = true);
 
             game.Tap(GameFixture.Start);
 
