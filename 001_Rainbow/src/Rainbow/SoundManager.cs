@@ -417,13 +417,12 @@ namespace Rainbow
 
             musicVolume = volume;
 
+            // Every music layer is played at full layer volume (1.0), so the new level is applied
+            // once, and a layer turned down to 0 comes back when the level is raised.
             foreach (string key in musicLoopInstances.Keys)
             {
-                if (musicLoopInstances[key].Volume != 0)
-                {
-                    //Reset the volume
-                    SetMusicLoopVolume(key, musicVolume);
-                }
+                //Reset the volume
+                SetMusicLoopVolume(key, 1.0f);
             }
         }
 
