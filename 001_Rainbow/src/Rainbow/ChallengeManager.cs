@@ -704,7 +704,7 @@ namespace Rainbow
                 Core.spriteBatch.Draw(this.ChallengeFillBarBackground.Texture, new Rectangle(((int)position.X) - 20, ((int)position.Y) + 0x2e, 0x280, 0x19), this.ChallengeFillBarBackground.Region, Color.Black, 0f, Vector2.Zero, SpriteEffects.None, 0.02f);
                 Core.spriteBatch.Draw(this.ChallengeFillBarEmptyMiddle.Texture, new Rectangle((((int)position.X) + 3) - 20, ((int)position.Y) + 0x31, 0x27a, 0x13), this.ChallengeFillBarEmptyMiddle.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.01f);
                 Core.spriteBatch.Draw(this.ChallengeFillBar.Texture, new Rectangle(((int)position.X) - 20, ((int)position.Y) + 0x2e, (int)(640f * num4), 0x19), this.ChallengeFillBar.Region, Color.Black, 0f, Vector2.Zero, SpriteEffects.None, 0f);
-                string text = f.ToString() + "/" + num2.ToString();
+                string text = (this.ActiveChallengeComplete[i] ? num2 : (int)f).ToString() + "/" + num2.ToString();
                 Vector2 vector2 = Core.font.MeasureString(text);
                 Vector2 new_pos = new Vector2((position.X + 770f) - vector2.X, position.Y + 33f);
                 Core.spriteBatch.DrawUIString(Core.font, text, new_pos, Color.Black);
