@@ -640,13 +640,13 @@ namespace Rainbow
                     Core.spriteBatch.Draw(this.ChallengeStarLevel3.Texture, new Rectangle(((int)position.X) + 680, ((int)position.Y) + 5, (int)this.ChallengeStarLevel3.Scale.X, (int)this.ChallengeStarLevel3.Scale.Y), this.ChallengeStarLevel3.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0f);
                 }
                 int num2 = this.ActiveChallengeComplete[i] ? this.AllChallengeTargets[i][this.AllChallengeCurrentTarget[i] - 1] : this.AllChallengeTargets[i][this.AllChallengeCurrentTarget[i]];
-                // On the main menu the bar is either full for a completed challenge or empty, with
+                // On the main menu the bar and count are full for a completed challenge or empty, with
                 // no partial fill.
                 float num4 = this.ActiveChallengeComplete[i] ? 1f : 0f;
                 Core.spriteBatch.Draw(this.ChallengeFillBarBackground.Texture, new Rectangle(((int)position.X) - 20, ((int)position.Y) + 0x2e, 0x280, 0x19), this.ChallengeFillBarBackground.Region, Color.Black, 0f, Vector2.Zero, SpriteEffects.None, 0.02f);
                 Core.spriteBatch.Draw(this.ChallengeFillBarEmptyMiddle.Texture, new Rectangle((((int)position.X) + 3) - 20, ((int)position.Y) + 0x31, 0x27a, 0x13), this.ChallengeFillBarEmptyMiddle.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.01f);
                 Core.spriteBatch.Draw(this.ChallengeFillBar.Texture, new Rectangle(((int)position.X) - 20, ((int)position.Y) + 0x2e, (int)(640f * num4), 0x19), this.ChallengeFillBar.Region, Color.Black, 0f, Vector2.Zero, SpriteEffects.None, 0f);
-                string text = this.AllChallengeCurrentProgressForDisplay[i].ToString() + "/" + num2.ToString();
+                string text = (this.ActiveChallengeComplete[i] ? num2 : this.AllChallengeCurrentProgressForDisplay[i]).ToString() + "/" + num2.ToString();
                 Vector2 vector2 = Core.font.MeasureString(text);
                 Vector2 new_pos = new Vector2((position.X + 770f) - vector2.X, position.Y + 33f);
                 Core.spriteBatch.DrawUIString(Core.font, text, new_pos, Color.Black);
