@@ -84,9 +84,9 @@ namespace Rainbow.Tests
         {
             List<int> distanceTargets = game.Do(() => L<List<int>>("AllChallengeTargets")[Distance]);
             int firstTarget = distanceTargets[0];
-            try
+            WithChallenges(() =>
             {
-                WithChallenges(() =>
+                try
                 {
                     game.Do(() =>
                     {
@@ -125,12 +125,12 @@ namespace Rainbow.Tests
                     Assert.True(game.Do(() => Cm.IsNoProgressOnActiveChallenges() && L<int>("ActiveChallengeIndices").All(i => L<int>("AllChallengeCurrentTarget")[i] == 1)));
                     game.Tap(GameFixture.A);
                     game.WaitUntil(() => game.LevelState == "ScoreScreen");
-                }, false);
-            }
-            finally
-            {
-                game.Do(() => distanceTargets[0] = firstTarget);
-            }
+                }
+                finally
+                {
+                    game.Do(() => distanceTargets[0] = firstTarget);
+                }
+            }, false);
         }
 
         [Fact]
