@@ -1,0 +1,545 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Firewood;
+using Microsoft.Xna.Framework;
+using Rainbow;
+using StateMachines;
+using Xunit;
+using F = Rainbow.Tests.GameFixture;
+
+namespace Rainbow.Tests
+{
+    /// <summary>
+    /// A level played from the main menu on the virtual pad. Each test starts its own short run,
+    /// places the cloud where its job happens, and ends back at the main menu.
+    /// </summary>
+    [Collection("Game")]
+    public class LevelTests : IDisposable
+    {
+        private readonly GameFixture game;
+        private readonly bool[] flags;
+        private readonly bool intro;
+
+        public LevelTests(GameFixture game)
+        {
+            this.game = game;
+            flags = game.Do(() => new[] { Core.isScriptedTutorialTurnedOff, Core.isTutorialTurnedOff, Core.isMonologueSilenced, Core.isOilTutorialTurnedOff });
+            intro = game.Do(() => Core.doChallengeIntro);
+        }
+
+        public void Dispose()
+        {
+            game.Release(F.A);
+            game.ToMainMenu();
+            game.Do(() =>
+            {
+                Core.isScriptedTutorialTurnedOff = flags[0];
+                Core.isTutorialTurnedOff = flags[1];
+                Core.isMonologueSilenced = flags[2];
+                Core.isOilTutorialTurnedOff = flags[3];
+                Core.doChallengeIntro = intro;
+            });
+        }
+
+        /// <summary>Picks Start on the main menu with A and waits for the run's first screen.</summary>
+        private LevelFlow Play(bool scripted = false, bool challengeIntro = false, bool help = false)
+        {
+            game.ToMainMenu();
+            game.Do(() =>
+            {
+                Core.isScriptedTutorialTurnedOff = !scripted;
+                Core.doChallengeIntro = challengeIntro;
+                Core.isTutorialTurnedOff = !help;
+                Core.isMonologueSilenced = false;
+                Core.isOilTutorialTurnedOff = !scripted;
+                F.SetField(game.Flow, "CurrentMainMenuSelection", EMainMenuSelections.Start);
+            });
+            game.Tap(F.A);
+            game.WaitUntil(() => game.LevelState == (scripted ? "DiveTutorial" : challengeIntro ? "ChallengeIntro" : "Idle"));
+            return game.Level;
+        }
+
+        private static IEnumerable Levels(LevelFlow lf)
+        {
+            return F.Field<IList>(F.Field<object>(lf, "progression"), "levels");
+        }
+
+        private static PointTangent Ground(LevelFlow lf, float x)
+        {
+            foreach (object level in Levels(lf))
+            {
+                PointTangent? p = ((Hill)level.GetType().GetMethod("GetHillAt").Invoke(level, new object[] { x })).GetPointAtX(x);
+                if (p.HasValue)
+                    return p.Value;
+            }
+            throw new ArgumentException("no ground at " + x);
+        }
+
+        /// <summary>The first x past `from` whose ground tangent passes the test.</summary>
+        private static float FindX(LevelFlow lf, float from, Func<Vector2, bool> slope)
+        {
+            float x = from;
+            while (!slope(Ground(lf, x).T))
+                x += 5;
+            return x;
+        }
+
+        private static List<PickUp> Items(LevelFlow lf, string list)
+        {
+            return Levels(lf).Cast<object>().SelectMany(l => F.Field<List<PickUp>>(l, list)).ToList();
+        }
+
+        /// <summary>The first person or power-up of this key well ahead of the cloud.</summary>
+        private static PickUp Ahead(LevelFlow lf, string key, float by = 300)
+        {
+            string list = key == "PickUp1" ? "pickUps" : "powerUps";
+            return Items(lf, list).First(p => p.Key == key && !p.isGettingCollected && !p.isPickedUp && p.Position.X > lf.cloud.Position.X + by);
+        }
+
+        private static void Place(LevelFlow lf, float x, float height, Vector3 velocity)
+        {
+            lf.cloud.Position = new Vector3(x, Ground(lf, x).P.Y + height, 0);
+            lf.cloud.Velocity = velocity;
+        }
+
+        /// <summary>A taps through the challenge results (Y once A alone can't leave them).</summary>
+        private void PastResults()
+        {
+            game.WaitUntil(() => game.LevelState == "ChallengeResults" || game.LevelState == "ScoreScreen", 4);
+            for (int i = 0; game.LevelState == "ChallengeResults"; i++)
+                game.Tap(i % 4 == 3 ? F.Y : F.A);
+        }
+
+        /// <summary>Waits out a tutorial screen's minimum time, after which it takes A.</summary>
+        private void Ready(LevelFlow lf)
+        {
+            game.WaitUntil(() => F.Field<GameTimer>(lf, "tutorialHowToTimerMin").IsDone);
+        }
+
+        private static List<AngelPowerUp> Angels(LevelFlow lf)
+        {
+            return F.Field<List<AngelPowerUp>>(lf, "angelPowerUpList");
+        }
+
+        // ---- jobs ----
+
+        [Fact]
+        public void FirstPlayRunsTheTwoPageDiveTutorialAndHoldingAStartsTheDive()
+        {
+            LevelFlow lf = Play(scripted: true);
+            Ready(lf);
+            game.Tap(F.A);
+            Assert.True(game.Do(() => F.Field<bool>(lf, "isIntroTutorialOnPage2")));
+            Assert.Equal("DiveTutorial", game.LevelState);
+
+            Ready(lf);
+            game.Press(F.A);
+
+            game.WaitUntil(() => game.LevelState != "DiveTutorial");
+            Assert.Contains(game.LevelState, new[] { "Idle", "ReleaseTutorial" });
+        }
+
+        [Fact]
+        public void LaterRunsShowTheChallengeIntroOnceASessionThenTheCameraTransition()
+        {
+            LevelFlow lf = Play(challengeIntro: true);
+            Ready(lf);
+            game.Tap(F.A);
+            Assert.Equal("BeginningTransition", game.LevelState);
+            game.WaitUntil(() => game.LevelState == "Idle", 5);
+            Assert.False(game.Do(() => Core.doChallengeIntro));
+
+            game.ToMainMenu();
+            game.Do(() => F.SetField(game.Flow, "CurrentMainMenuSelection", EMainMenuSelections.Start));
+            game.Tap(F.A);
+            game.WaitUntil(() => game.LevelState != null);
+            Assert.Equal("BeginningTransition", game.LevelState);
+        }
+
+        [Fact]
+        public void HoldingADivesAndReleasingGlides()
+        {
+            LevelFlow lf = Play();
+            float x = lf.cloud.Position.X + 1000;
+            Func<float> fall = () =>
+            {
+                game.Do(() => { Place(lf, x, 600, new Vector3(300, 0, 0)); lf.cloud.GravityPressed = GameParams.Active.Gravity; });
+                game.Frames(15);
+                return game.Do(() => lf.cloud.Velocity.Y);
+            };
+            float gliding = fall();
+            game.Press(F.A);
+            float diving = fall();
+            Assert.True(game.Do(() => lf.cloud.GravityPressed > GameParams.Active.Gravity));
+            Assert.True(diving < gliding - 50, diving + " vs " + gliding);
+        }
+
+        [Fact]
+        public void SmashingIntoAnUpslopeCostsLifeRumblesAndLosesTheAngels()
+        {
+            LevelFlow lf = Play();
+            game.Do(() =>
+            {
+                float x = FindX(lf, lf.cloud.Position.X + 1000, t => t.Y > 0.5f);
+                PointTangent g = Ground(lf, x);
+                Angels(lf)[0].ActivateAngel(lf.cloud.Position);
+                lf.cloud.life = 50;
+                lf.cloud.Position = new Vector3(x, g.P.Y + 4, 0);
+                lf.cloud.Velocity = 600 * new Vector3(g.T.Y, -g.T.X, 0);
+            });
+            game.WaitUntil(() => lf.cloud.life < 45, 2);
+            game.Do(() =>
+            {
+                Assert.Equal(0.5f, lf.cloud.MaxSpeedMultiplier);
+                Assert.False(Core.RumbleTimer.IsDone);
+                Assert.All(Angels(lf), a => Assert.False(a.isActive));
+            });
+        }
+
+        [Fact]
+        public void CrossingTheCloudTouchLineAddsLifeAndWakesAnAngelThatFetchesAPerson()
+        {
+            LevelFlow lf = Play();
+            int eaten = 0;
+            game.Do(() =>
+            {
+                PickUp person = Ahead(lf, "PickUp1", 600);
+                Place(lf, person.Position.X - 400, 300, new Vector3(200, 300, 0));
+                lf.cloud.life = 50;
+                lf.cloudTouchYPos = lf.cloud.Position.Y + 2;
+                eaten = Core.userData.savegameData.totalPeopleEaten;
+            });
+            game.WaitUntil(() => Angels(lf)[0].isActive, 2);
+            Assert.True(game.Do(() => lf.cloud.life > 53));
+            Assert.False(game.Do(() => Angels(lf)[1].isActive));
+
+            // Kept aloft while the angel flies in and goes out for someone ahead.
+            game.WaitUntil(() =>
+            {
+                if (lf.cloud.Velocity.Y < 100)
+                    lf.cloud.Velocity = new Vector3(150, 300, 0);
+                return Core.userData.savegameData.totalPeopleEaten > eaten;
+            }, 6);
+        }
+
+        [Fact]
+        public void TimeInTheAirFillsTheAirMeterAndAddsLife()
+        {
+            LevelFlow lf = Play();
+            float life = 0;
+            game.Do(() => { Place(lf, lf.cloud.Position.X + 1000, 400, new Vector3(200, 200, 0)); life = lf.cloud.life; F.SetField(lf, "isOverCloudTouchLine", true); });
+            game.WaitUntil(() =>
+            {
+                if (lf.cloud.Velocity.Y < 100)
+                    lf.cloud.Velocity = new Vector3(200, 200, 0);
+                return F.Field<int>(lf.airTimerBonus, "FillsInThisAir") == 1;
+            }, 3);
+            // One second of drain is 5; the fill gave back 2.
+            Assert.InRange(game.Do(() => lf.cloud.life), life - 3.6f, life - 2.4f);
+        }
+
+        [Fact]
+        public void EatingAPersonAddsLifeAndCountsThem()
+        {
+            LevelFlow lf = Play();
+            PickUp person = null;
+            int eaten = 0;
+            game.Do(() =>
+            {
+                person = Ahead(lf, "PickUp1");
+                lf.cloud.life = 50;
+                eaten = Core.userData.savegameData.totalPeopleEaten;
+                lf.cloud.Position = person.Position + new Vector3(-5, 0, 0);
+                lf.cloud.Velocity = new Vector3(200, 0, 0);
+            });
+            game.WaitUntil(() => person.isGettingCollected, 1);
+            game.Do(() =>
+            {
+                Assert.InRange(lf.cloud.life, 52, 53);
+                Assert.Equal(eaten + 1, Core.userData.savegameData.totalPeopleEaten);
+            });
+        }
+
+        [Fact]
+        public void EachPowerUpTakesItsEffect()
+        {
+            LevelFlow lf = Play();
+            Action<string> take = key => game.Do(() =>
+            {
+                PickUp pu = Ahead(lf, key);
+                lf.cloud.Position = pu.Position;
+                lf.cloud.Velocity = new Vector3(100, 0, 0);
+            });
+
+            take("SpeedBoostPowerUp");
+            game.WaitUntil(() => !lf.speedBoostPowerUp.IsDone, 1);
+            Assert.True(game.Do(() => lf.cloud.Velocity.Length() >= GameParams.Active.GroundMinSpeed * GameParams.Active.PowerUpSpeedBoostMultiplier - 1));
+
+            take("TornadoPowerUp");
+            game.WaitUntil(() => lf.isTornadoTown, 1);
+            // The tornado pulls in a person straight below at any height.
+            PickUp person = game.Do(() => Ahead(lf, "PickUp1"));
+            game.Do(() => { lf.cloud.Position = person.Position + new Vector3(0, 300, 0); lf.cloud.Velocity = new Vector3(10, 0, 0); });
+            game.WaitUntil(() => person.isGettingCollected, 1);
+
+            game.Press(F.A);
+            take("StickToGroundPowerUp");
+            game.WaitUntil(() => lf.isStuckToGround, 1);
+            Assert.False(game.Do(() => lf.isTornadoTown));
+            game.Frames(10);
+            Assert.False(game.Do(() => lf.cloud.IsInAir));
+        }
+
+        [Fact]
+        public void ScriptedTutorialShowsTheReleasePowerUpAndOilScreens()
+        {
+            LevelFlow lf = Play(scripted: true);
+            game.Do(() => F.SetField(lf, "isIntroTutorialComplete", true));
+            game.Press(F.A);
+            game.Do(() => Place(lf, FindX(lf, lf.cloud.Position.X + 500, t => t.Y > 0.3f), 8, new Vector3(200, 200, 0)));
+            game.WaitUntil(() => game.LevelState == "ReleaseTutorial", 2);
+            game.Release(F.A);
+
+            foreach (string[] step in new[] { new[] { "SpeedBoostPowerUp", "PowerupTutorial" }, new[] { "StickToGroundPowerUp", "OilSlickTutorial" } })
+            {
+                Ready(lf);
+                game.Press(F.A);
+                game.WaitUntil(() => game.LevelState == "Idle", 2);
+                game.Do(() => { PickUp pu = Ahead(lf, step[0]); lf.cloud.Position = pu.Position; });
+                game.WaitUntil(() => game.LevelState == step[1], 2);
+                game.Release(F.A);
+            }
+            Assert.True(game.Do(() => Core.isOilTutorialTurnedOff));
+            Ready(lf);
+            game.Press(F.A);
+            game.WaitUntil(() => game.LevelState == "Idle", 2);
+        }
+
+        [Fact]
+        public void HintPromptsFollowTheSlopeWhenTutorialHelpIsOn()
+        {
+            LevelFlow lf = Play(help: true);
+            Func<string> hint = () => F.Field<object>(lf, "tutorialState").ToString();
+            game.Do(() => Place(lf, FindX(lf, lf.cloud.Position.X + 300, t => t.Y < -0.3f), 8, Vector3.Zero));
+            game.WaitUntil(() => hint() == "Press", 1);
+            game.Do(() => Place(lf, FindX(lf, lf.cloud.Position.X + 100, t => t.Y > 0.3f), 8, Vector3.Zero));
+            game.WaitUntil(() => hint() == "Release", 1);
+
+            game.Do(() => Core.isTutorialTurnedOff = true);
+            game.WaitUntil(() => hint() == "Hidden", 1);
+        }
+
+        [Fact]
+        public void TheMonologueTalksInItsBubbleAndSaysItsTurnedOffLinesWhenSilenced()
+        {
+            LevelFlow lf = Play();
+            Func<string> said = () => F.Field<string>(Core.monologue, "DisplayString") ?? "";
+            game.WaitUntil(() => { lf.cloud.life = 80; return said().Length > 3; }, 5);
+            Assert.StartsWith(said(), game.Do(() => F.Field<string>(Core.monologue, "CurrentStringNormal")));
+
+            game.Do(() => Core.isMonologueSilenced = true);
+            game.WaitUntil(() => { lf.cloud.life = 80; return said().StartsWith("Fine"); }, 8);
+        }
+
+        [Fact]
+        public void MileAnnouncementsTheNewRecordBubbleAndTheBestAndLastMarkers()
+        {
+            game.ToMainMenu();
+            game.Do(() => { Core.userData.AddScore(2600); Core.userData.AddScore(2400); });
+            LevelFlow lf = Play();
+            game.Do(() =>
+            {
+                Assert.Contains("bestmarker", lf.mileMarkers.Values);
+                Assert.Contains("deathmarker", lf.mileMarkers.Values);
+                int record = F.Field<int>(lf, "newRecordDistance");
+                Place(lf, record + lf.cloud.Position.X + 50, 100, new Vector3(200, 100, 0));
+            });
+            game.WaitUntil(() => F.Field<bool>(lf, "isAnnouncingNewRecord"), 4);
+
+            game.Do(() => F.Field<GameTimer>(lf, "announcementTimer").Remaining = 0);
+            game.Frames(2);
+            game.Do(() => Place(lf, 10100 + lf.cloud.Position.X, 100, new Vector3(200, 100, 0)));
+            game.WaitUntil(() => F.Field<string>(lf, "mileString") == "100 MILES!", 4);
+            Assert.False(game.Do(() => F.Field<bool>(lf, "isAnnouncingNewRecord")));
+        }
+
+        [Fact]
+        public void PauseResumesShowsChallengesPlaysAgainAndLeavesForTheMainMenu()
+        {
+            LevelFlow lf = Play();
+            game.Tap(F.Start);
+            Assert.Equal("Pause", game.LevelState);
+            game.WaitUntil(() => F.Field<UIButton>(lf, "resumeButton").transitionTimer.IsDone);
+            game.Do(() => F.SetField(lf, "CurrentPauseMenuSelection", EPauseScreenSelections.Resume));
+
+            game.Flick(0, -1);
+            game.Tap(F.A);
+            Assert.True(game.Do(() => F.Field<bool>(lf, "isPauseChallengeDisplaying")));
+            game.WaitUntil(() => F.Field<UIButton>(lf, "pauseChallengesBackButton").transitionTimer.IsDone);
+            game.Tap(F.B);
+            game.WaitUntil(() => F.Field<UIButton>(lf, "resumeButton").transitionTimer.IsDone);
+            game.Flick(0, 1);
+            game.Tap(F.A);
+            Assert.Equal("Idle", game.LevelState);
+
+            game.Tap(F.Start);
+            game.WaitUntil(() => F.Field<UIButton>(lf, "resumeButton").transitionTimer.IsDone);
+            game.Flick(0, 1);
+            game.Flick(0, 1);
+            game.Tap(F.A);
+            game.WaitUntil(() => game.LevelState == "Idle" && game.Level != lf, 5);
+
+            lf = game.Level;
+            game.Tap(F.Start);
+            game.WaitUntil(() => F.Field<UIButton>(lf, "resumeButton").transitionTimer.IsDone);
+            game.Do(() => F.SetField(lf, "CurrentPauseMenuSelection", EPauseScreenSelections.Resume));
+            game.Flick(0, 1);
+            game.Tap(F.A);
+            game.WaitUntil(() => game.GameState == "MainMenu", 3);
+        }
+
+        [Fact]
+        public void DeathDropsThenResultsThenTheScoreScreenWhosePlayAgainAndMainMenuWork()
+        {
+            LevelFlow lf = Play();
+            int distance = 0;
+            game.Do(() => { Place(lf, 1254, 60, new Vector3(200, 0, 0)); lf.cloud.life = 0; });
+            game.WaitUntil(() => game.LevelState == "DeathSequence", 1);
+            PastResults();
+            Assert.Equal("ScoreScreen", game.LevelState);
+            game.Do(() =>
+            {
+                distance = lf.distance;
+                Assert.InRange(distance, 1234, 1260);
+                Assert.Contains(distance, Core.userData.savegameData.topScores);
+            });
+
+            game.WaitUntil(() => F.Field<UIButton>(lf, "restartButton").transitionTimer.IsDone);
+            game.Tap(F.A);
+            game.WaitUntil(() => game.LevelState == "Idle" && game.Level != lf, 5);
+
+            lf = game.Level;
+            game.Do(() => lf.cloud.life = 0);
+            PastResults();
+            game.WaitUntil(() => F.Field<UIButton>(lf, "restartButton").transitionTimer.IsDone);
+            game.Flick(0, -1);
+            game.Tap(F.A);
+            game.WaitUntil(() => game.GameState == "MainMenu", 3);
+        }
+
+        [Fact]
+        public void FirstPlayDeathShowsTheDeathTutorialThenTheScoreScreenAndEndsTheScriptedTutorial()
+        {
+            LevelFlow lf = Play(scripted: true);
+            game.Do(() => { F.SetField(lf, "isIntroTutorialComplete", true); F.SetField(lf, "doReleaseTutorial", false); });
+            game.Press(F.A);
+            game.WaitUntil(() => game.LevelState == "Idle", 2);
+            game.Release(F.A);
+            game.Do(() => lf.cloud.life = 0);
+            game.WaitUntil(() => game.LevelState == "DeathTutorial", 3);
+            Ready(lf);
+            game.Tap(F.A);
+            Assert.Equal("ScoreScreen", game.LevelState);
+            Assert.True(game.Do(() => Core.isScriptedTutorialTurnedOff));
+        }
+
+        // ---- rules ----
+
+        [Fact]
+        public void ContactSnapsToTheSlopeASteepFallBouncesAndAFastHitSmashes()
+        {
+            LevelFlow lf = Play();
+            float x = 0;
+            // Gliding onto flat ground: snapped onto it and moved along it.
+            game.Do(() => { x = FindX(lf, lf.cloud.Position.X + 800, t => Math.Abs(t.Y) < 0.05f); Place(lf, x, 5, new Vector3(200, -20, 0)); lf.cloud.life = 50; });
+            game.Frames(2);
+            game.Do(() =>
+            {
+                Assert.False(lf.cloud.IsInAir);
+                Assert.InRange(lf.cloud.Position.Y - Ground(lf, lf.cloud.Position.X).P.Y, 0, GameParams.Active.GroundEpsilon);
+            });
+
+            // Falling straight down below smash speed: bounced back up.
+            game.Do(() => Place(lf, x, 5, new Vector3(0, -300, 0)));
+            game.Frames(1);
+            Assert.True(game.Do(() => lf.cloud.Velocity.Y > 0));
+            Assert.True(game.Do(() => lf.cloud.life > 49));
+
+            // The same fall faster than SmashSpeed: a smash.
+            game.Do(() => Place(lf, x, 5, new Vector3(0, -700, 0)));
+            game.WaitUntil(() => lf.cloud.life < 45, 1);
+        }
+
+        [Fact]
+        public void LifeDrainsEachSecondAndTheRunEndsAtZeroOrPastTheLastHill()
+        {
+            LevelFlow lf = Play();
+            game.Do(() => { Place(lf, lf.cloud.Position.X + 500, 2000, new Vector3(200, 300, 0)); lf.cloud.life = 50; F.SetField(lf, "isOverCloudTouchLine", true); });
+            game.Frames(30);
+            Assert.InRange(game.Do(() => lf.cloud.life), 46, 49.9f);
+            Assert.False(game.Do(() => lf.IsGameOver));
+
+            game.Do(() => lf.cloud.Position = new Vector3(F.Field<float>(F.Field<object>(lf, "progression"), "lastXPos") + 10, 0, 0));
+            game.WaitUntil(() => lf.IsGameOver, 1);
+            Assert.Equal(0f, game.Do(() => lf.cloud.life));
+        }
+
+        [Fact]
+        public void APickUpIsTakenOnlyWithinReachAndOnceAndOnlyPeopleCountAsEaten()
+        {
+            LevelFlow lf = Play();
+            PickUp person = null, boost = null;
+            int eaten = 0;
+            game.Do(() =>
+            {
+                person = Ahead(lf, "PickUp1");
+                boost = Ahead(lf, "SpeedBoostPowerUp");
+                eaten = Core.userData.savegameData.totalPeopleEaten;
+                lf.cloud.Position = person.Position + new Vector3(0, person.pickUpDistance + 20, 0);
+            });
+            game.Frames(2);
+            Assert.False(game.Do(() => person.isGettingCollected));
+            game.Do(() => lf.cloud.Position = boost.Position);
+            game.WaitUntil(() => boost.isGettingCollected, 1);
+
+            game.Do(() => lf.cloud.life = 50);
+            for (int i = 0; i < 12; i++)
+                game.Do(() => { lf.cloud.Position = person.Position; lf.cloud.Velocity = Vector3.UnitX; });
+            Assert.InRange(game.Do(() => lf.cloud.life), 50 + person.life - 2, 50 + person.life);
+            Assert.Equal(eaten + 1, game.Do(() => Core.userData.savegameData.totalPeopleEaten));
+        }
+
+        [Fact]
+        public void EachPowerUpEndsWhenItsTimerRunsOut()
+        {
+            LevelFlow lf = Play();
+            game.Press(F.A);
+            game.Do(() => Place(lf, lf.cloud.Position.X + 600, 8, new Vector3(200, 0, 0)));
+            foreach (string key in new[] { "SpeedBoostPowerUp", "StickToGroundPowerUp", "TornadoPowerUp" })
+                game.Do(() => lf.OnPickUp(Ahead(lf, key, 0)));
+            game.Frames(30);
+            game.Do(() =>
+            {
+                Assert.True(lf.isTornadoTown && lf.isStuckToGround && !lf.speedBoostPowerUp.IsDone);
+                lf.speedBoostPowerUp.Remaining = 1;
+                lf.timerTornadoPowerUp.Remaining = 1;
+                lf.timerStickToGroundPowerUp.Remaining = 1;
+            });
+            game.Frames(2);
+            Assert.False(game.Do(() => lf.isTornadoTown || lf.isStuckToGround || !lf.speedBoostPowerUp.IsDone));
+        }
+
+        [Fact]
+        public void AddScoreKeepsTheBestScoresHighestFirstWithoutRepeats()
+        {
+            ApplicationData data = new ApplicationData();
+            int max = game.Do(() => GameParams.Active.MaxScoreScreen);
+            for (int i = 1; i <= max + 2; i++)
+                data.AddScore(i * 100);
+            data.AddScore(500);
+            Assert.Equal(Enumerable.Range(3, max).Reverse().Select(i => i * 100), data.savegameData.topScores);
+        }
+    }
+}
