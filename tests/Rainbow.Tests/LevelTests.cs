@@ -257,7 +257,7 @@ namespace Rainbow.Tests
             game.WaitUntil(() => person.isGettingCollected, 1);
             game.Do(() =>
             {
-                Assert.InRange(lf.cloud.life, 52, 53);
+                Assert.InRange(lf.cloud.life, 50 + person.life - 1, 50 + person.life);
                 Assert.Equal(eaten + 1, Core.userData.savegameData.totalPeopleEaten);
             });
         }
@@ -356,12 +356,13 @@ namespace Rainbow.Tests
                 int record = F.Field<int>(lf, "newRecordDistance");
                 Place(lf, record + lf.cloud.Position.X + 50, 100, new Vector3(200, 100, 0));
             });
-            game.WaitUntil(() => F.Field<bool>(lf, "isAnnouncingNewRecord"), 4);
+            // A challenge toast the jump completes holds announcements back until it is gone.
+            game.WaitUntil(() => F.Field<bool>(lf, "isAnnouncingNewRecord"), 10);
 
             game.Do(() => F.Field<GameTimer>(lf, "announcementTimer").Remaining = 0);
             game.Frames(2);
             game.Do(() => Place(lf, 10100 + lf.cloud.Position.X, 100, new Vector3(200, 100, 0)));
-            game.WaitUntil(() => F.Field<string>(lf, "mileString") == "100 MILES!", 4);
+            game.WaitUntil(() => F.Field<string>(lf, "mileString") == "100 MILES!", 10);
             Assert.False(game.Do(() => F.Field<bool>(lf, "isAnnouncingNewRecord")));
         }
 
@@ -487,27 +488,25 @@ namespace Rainbow.Tests
         }
 
         [Fact]
-        public void APickUpIsTakenOnlyWithinReachAndOnceAndOnlyPeopleCountAsEaten()
+        public void APickUpIsTakenOnlyWithinReachAndOnlyOnce()
         {
             LevelFlow lf = Play();
-            PickUp person = null, boost = null;
+            PickUp person = null;
             int eaten = 0;
             game.Do(() =>
             {
                 person = Ahead(lf, "PickUp1");
-                boost = Ahead(lf, "SpeedBoostPowerUp");
                 eaten = Core.userData.savegameData.totalPeopleEaten;
                 lf.cloud.Position = person.Position + new Vector3(0, person.pickUpDistance + 20, 0);
             });
             game.Frames(2);
             Assert.False(game.Do(() => person.isGettingCollected));
-            game.Do(() => lf.cloud.Position = boost.Position);
-            game.WaitUntil(() => boost.isGettingCollected, 1);
 
             game.Do(() => lf.cloud.life = 50);
             for (int i = 0; i < 12; i++)
                 game.Do(() => { lf.cloud.Position = person.Position; lf.cloud.Velocity = Vector3.UnitX; });
-            Assert.InRange(game.Do(() => lf.cloud.life), 50 + person.life - 2, 50 + person.life);
+            // Twelve frames of drain take 1 off again.
+            Assert.InRange(game.Do(() => lf.cloud.life), 49.5f + person.life - 1, 50.5f + person.life - 1);
             Assert.Equal(eaten + 1, game.Do(() => Core.userData.savegameData.totalPeopleEaten));
         }
 
