@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Firewood;
 using Microsoft.Xna.Framework;
 using Rainbow;
@@ -121,6 +122,13 @@ namespace Rainbow.Tests
         private static List<AngelPowerUp> Angels(LevelFlow lf)
         {
             return F.Field<List<AngelPowerUp>>(lf, "angelPowerUpList");
+        }
+
+        /// <summary>What the window does on losing or getting back its focus.</summary>
+        private static void Focus(Game core, bool active)
+        {
+            object platform = typeof(Game).GetField("Platform", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(core);
+            platform.GetType().GetProperty("IsActive").SetValue(platform, active);
         }
 
         // ---- jobs ----
@@ -367,7 +375,7 @@ namespace Rainbow.Tests
         }
 
         [Fact]
-        public void PauseResumesShowsChallengesPlaysAgainAndLeavesForTheMainMenu()
+        public void PauseOnStartOrLostFocusResumesShowsChallengesPlaysAgainAndLeavesForTheMainMenu()
         {
             LevelFlow lf = Play();
             game.Tap(F.Start);
@@ -385,7 +393,10 @@ namespace Rainbow.Tests
             game.Tap(F.A);
             Assert.Equal("Idle", game.LevelState);
 
-            game.Tap(F.Start);
+            // The window losing focus pauses as Start does.
+            game.Do(() => Focus(game.Game, false));
+            game.WaitUntil(() => game.LevelState == "Pause", 1);
+            game.Do(() => Focus(game.Game, true));
             game.WaitUntil(() => F.Field<UIButton>(lf, "resumeButton").transitionTimer.IsDone);
             game.Flick(0, 1);
             game.Flick(0, 1);
