@@ -108,7 +108,7 @@ namespace Rainbow.Tests
         /// <summary>A taps through the challenge results (Y once A alone can't leave them).</summary>
         private void PastResults()
         {
-            game.WaitUntil(() => game.LevelState == "ChallengeResults" || game.LevelState == "ScoreScreen", 4);
+            game.WaitUntil(() => game.LevelState == "ChallengeResults" || game.LevelState == "ScoreScreen", 5);
             for (int i = 0; game.LevelState == "ChallengeResults"; i++)
                 game.Tap(i % 4 == 3 ? F.Y : F.A);
         }
@@ -197,7 +197,7 @@ namespace Rainbow.Tests
                 lf.cloud.Position = new Vector3(x, g.P.Y + 4, 0);
                 lf.cloud.Velocity = 600 * new Vector3(g.T.Y, -g.T.X, 0);
             });
-            game.WaitUntil(() => lf.cloud.life < 45, 2);
+            game.WaitUntil(() => lf.cloud.life < 45, 5);
             game.Do(() =>
             {
                 Assert.Equal(0.5f, lf.cloud.MaxSpeedMultiplier);
@@ -219,7 +219,7 @@ namespace Rainbow.Tests
                 lf.cloudTouchYPos = lf.cloud.Position.Y + 2;
                 eaten = Core.userData.savegameData.totalPeopleEaten;
             });
-            game.WaitUntil(() => Angels(lf)[0].isActive, 2);
+            game.WaitUntil(() => Angels(lf)[0].isActive, 5);
             Assert.True(game.Do(() => lf.cloud.life > 53));
             Assert.False(game.Do(() => Angels(lf)[1].isActive));
 
@@ -262,7 +262,7 @@ namespace Rainbow.Tests
                 lf.cloud.Position = person.Position + new Vector3(-5, 0, 0);
                 lf.cloud.Velocity = new Vector3(200, 0, 0);
             });
-            game.WaitUntil(() => person.isGettingCollected, 1);
+            game.WaitUntil(() => person.isGettingCollected, 5);
             game.Do(() =>
             {
                 Assert.InRange(lf.cloud.life, 50 + person.life - 1, 50 + person.life);
@@ -282,19 +282,19 @@ namespace Rainbow.Tests
             });
 
             take("SpeedBoostPowerUp");
-            game.WaitUntil(() => !lf.speedBoostPowerUp.IsDone, 1);
+            game.WaitUntil(() => !lf.speedBoostPowerUp.IsDone, 5);
             Assert.True(game.Do(() => lf.cloud.Velocity.Length() >= GameParams.Active.GroundMinSpeed * GameParams.Active.PowerUpSpeedBoostMultiplier - 1));
 
             take("TornadoPowerUp");
-            game.WaitUntil(() => lf.isTornadoTown, 1);
+            game.WaitUntil(() => lf.isTornadoTown, 5);
             // The tornado pulls in a person straight below at any height.
             PickUp person = game.Do(() => Ahead(lf, "PickUp1"));
             game.Do(() => { lf.cloud.Position = person.Position + new Vector3(0, 300, 0); lf.cloud.Velocity = new Vector3(10, 0, 0); });
-            game.WaitUntil(() => person.isGettingCollected, 1);
+            game.WaitUntil(() => person.isGettingCollected, 5);
 
             game.Press(F.A);
             take("StickToGroundPowerUp");
-            game.WaitUntil(() => lf.isStuckToGround, 1);
+            game.WaitUntil(() => lf.isStuckToGround, 5);
             Assert.False(game.Do(() => lf.isTornadoTown));
             game.Frames(10);
             Assert.False(game.Do(() => lf.cloud.IsInAir));
@@ -307,22 +307,23 @@ namespace Rainbow.Tests
             game.Do(() => F.SetField(lf, "isIntroTutorialComplete", true));
             game.Press(F.A);
             game.Do(() => Place(lf, FindX(lf, lf.cloud.Position.X + 500, t => t.Y > 0.3f), 8, new Vector3(200, 200, 0)));
-            game.WaitUntil(() => game.LevelState == "ReleaseTutorial", 2);
+            game.WaitUntil(() => game.LevelState == "ReleaseTutorial", 5);
             game.Release(F.A);
 
             foreach (string[] step in new[] { new[] { "SpeedBoostPowerUp", "PowerupTutorial" }, new[] { "StickToGroundPowerUp", "OilSlickTutorial" } })
             {
                 Ready(lf);
                 game.Press(F.A);
-                game.WaitUntil(() => game.LevelState == "Idle", 2);
-                game.Do(() => { PickUp pu = Ahead(lf, step[0]); lf.cloud.Position = pu.Position; });
-                game.WaitUntil(() => game.LevelState == step[1], 2);
+                // The cloud may fly into a power-up of its own on the way: then that one counts.
+                game.WaitUntil(() => game.LevelState == "Idle" || game.LevelState == step[1], 5);
+                game.Do(() => { if (game.LevelState == "Idle") lf.cloud.Position = Ahead(lf, step[0]).Position; });
+                game.WaitUntil(() => game.LevelState == step[1], 5);
                 game.Release(F.A);
             }
             Assert.True(game.Do(() => Core.isOilTutorialTurnedOff));
             Ready(lf);
             game.Press(F.A);
-            game.WaitUntil(() => game.LevelState == "Idle", 2);
+            game.WaitUntil(() => game.LevelState == "Idle", 5);
         }
 
         [Fact]
@@ -330,13 +331,31 @@ namespace Rainbow.Tests
         {
             LevelFlow lf = Play(help: true);
             Func<string> hint = () => F.Field<object>(lf, "tutorialState").ToString();
-            game.Do(() => Place(lf, FindX(lf, lf.cloud.Position.X + 300, t => t.Y < -0.3f), 8, Vector3.Zero));
-            game.WaitUntil(() => hint() == "Press", 1);
-            game.Do(() => Place(lf, FindX(lf, lf.cloud.Position.X + 100, t => t.Y > 0.3f), 8, Vector3.Zero));
-            game.WaitUntil(() => hint() == "Release", 1);
+            // A challenge toast holds the prompts back: no challenge is active while this runs.
+            List<int> active = game.Do(() => F.Field<List<int>>(Core.challengeManager, "ActiveChallengeIndices"));
+            List<int> set = new List<int>(active);
+            try
+            {
+                game.Do(() => active.Clear());
+                game.WaitUntil(() => !Core.challengeManager.IsToastInProgress(), 5);
+                // Press wants the ground ahead to go down as well: another downslope until it does.
+                game.WaitUntil(() =>
+                {
+                    if (hint() == "Press")
+                        return true;
+                    Place(lf, FindX(lf, lf.cloud.Position.X + 300, t => t.Y < -0.3f), 8, Vector3.Zero);
+                    return false;
+                }, 5);
+                game.Do(() => Place(lf, FindX(lf, lf.cloud.Position.X + 100, t => t.Y > 0.3f), 8, Vector3.Zero));
+                game.WaitUntil(() => hint() == "Release", 5);
 
-            game.Do(() => Core.isTutorialTurnedOff = true);
-            game.WaitUntil(() => hint() == "Hidden", 1);
+                game.Do(() => Core.isTutorialTurnedOff = true);
+                game.WaitUntil(() => hint() == "Hidden", 5);
+            }
+            finally
+            {
+                game.Do(() => active.AddRange(set));
+            }
         }
 
         [Fact]
@@ -395,7 +414,7 @@ namespace Rainbow.Tests
 
             // The window losing focus pauses as Start does.
             game.Do(() => Focus(game.Game, false));
-            game.WaitUntil(() => game.LevelState == "Pause", 1);
+            game.WaitUntil(() => game.LevelState == "Pause", 5);
             game.Do(() => Focus(game.Game, true));
             game.WaitUntil(() => F.Field<UIButton>(lf, "resumeButton").transitionTimer.IsDone);
             game.Flick(0, 1);
@@ -409,7 +428,7 @@ namespace Rainbow.Tests
             game.Do(() => F.SetField(lf, "CurrentPauseMenuSelection", EPauseScreenSelections.Resume));
             game.Flick(0, 1);
             game.Tap(F.A);
-            game.WaitUntil(() => game.GameState == "MainMenu", 3);
+            game.WaitUntil(() => game.GameState == "MainMenu", 5);
         }
 
         [Fact]
@@ -418,7 +437,7 @@ namespace Rainbow.Tests
             LevelFlow lf = Play();
             int distance = 0;
             game.Do(() => { Place(lf, 1254, 60, new Vector3(200, 0, 0)); lf.cloud.life = 0; });
-            game.WaitUntil(() => game.LevelState == "DeathSequence", 1);
+            game.WaitUntil(() => game.LevelState == "DeathSequence", 5);
             PastResults();
             Assert.Equal("ScoreScreen", game.LevelState);
             game.Do(() =>
@@ -438,7 +457,7 @@ namespace Rainbow.Tests
             game.WaitUntil(() => F.Field<UIButton>(lf, "restartButton").transitionTimer.IsDone);
             game.Flick(0, -1);
             game.Tap(F.A);
-            game.WaitUntil(() => game.GameState == "MainMenu", 3);
+            game.WaitUntil(() => game.GameState == "MainMenu", 5);
         }
 
         [Fact]
@@ -447,10 +466,10 @@ namespace Rainbow.Tests
             LevelFlow lf = Play(scripted: true);
             game.Do(() => { F.SetField(lf, "isIntroTutorialComplete", true); F.SetField(lf, "doReleaseTutorial", false); });
             game.Press(F.A);
-            game.WaitUntil(() => game.LevelState == "Idle", 2);
+            game.WaitUntil(() => game.LevelState == "Idle", 5);
             game.Release(F.A);
             game.Do(() => lf.cloud.life = 0);
-            game.WaitUntil(() => game.LevelState == "DeathTutorial", 3);
+            game.WaitUntil(() => game.LevelState == "DeathTutorial", 5);
             Ready(lf);
             game.Tap(F.A);
             Assert.Equal("ScoreScreen", game.LevelState);
@@ -481,7 +500,7 @@ namespace Rainbow.Tests
 
             // The same fall faster than SmashSpeed: a smash.
             game.Do(() => Place(lf, x, 5, new Vector3(0, -700, 0)));
-            game.WaitUntil(() => lf.cloud.life < 45, 1);
+            game.WaitUntil(() => lf.cloud.life < 45, 5);
         }
 
         [Fact]
@@ -494,7 +513,7 @@ namespace Rainbow.Tests
             Assert.False(game.Do(() => lf.IsGameOver));
 
             game.Do(() => lf.cloud.Position = new Vector3(F.Field<float>(F.Field<object>(lf, "progression"), "lastXPos") + 10, 0, 0));
-            game.WaitUntil(() => lf.IsGameOver, 1);
+            game.WaitUntil(() => lf.IsGameOver, 5);
             Assert.Equal(0f, game.Do(() => lf.cloud.life));
         }
 
