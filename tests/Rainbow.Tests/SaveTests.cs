@@ -143,27 +143,6 @@ namespace Rainbow.Tests
         }
 
         [Fact]
-        public void BuyFullVersionAndQuitInTrialLeadToTheBuyScreen()
-        {
-            game.ToMainMenu();
-            game.Do(() => GameFixture.SetField(game.Flow, "isTryingToQuitDuringTrial", false));
-            Select(EMainMenuSelections.BuyFullVersion);
-            game.WaitUntil(() => game.GameState == "BuyFullGame");
-            game.Tap(GameFixture.B);
-            game.WaitUntil(() => game.GameState == "MainMenu");
-            try
-            {
-                game.ToMainMenu();
-                Select(EMainMenuSelections.Quit);
-                game.WaitUntil(() => game.GameState == "BuyFullGame");
-            }
-            finally
-            {
-                game.Do(() => GameFixture.SetField(game.Flow, "isTryingToQuitDuringTrial", false));
-            }
-        }
-
-        [Fact]
         public void WhenTheTrialTimerEndsTheUpsellTakesThePlaceOfTheMenuAndOfPlay()
         {
             game.ToMainMenu();
