@@ -77,15 +77,11 @@ namespace Microsoft.Xna.Framework.GamerServices
 
     public class Gamer
     {
-        public string Gamertag { get; internal set; }
-
         public static SignedInGamerCollection SignedInGamers { get; } = new SignedInGamerCollection();
     }
 
     public class SignedInGamer : Gamer
     {
-        public PlayerIndex PlayerIndex { get; internal set; }
-
         public GamerPrivileges Privileges { get; } = new GamerPrivileges();
 
         /// <summary>No local profile is ever signed out here, so this never fires.</summary>
@@ -106,7 +102,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         internal void SignIn(PlayerIndex pad)
         {
-            gamers[(int)pad] = new SignedInGamer { PlayerIndex = pad, Gamertag = "Player " + ((int)pad + 1) };
+            gamers[(int)pad] = new SignedInGamer();
         }
     }
 }

@@ -162,7 +162,7 @@ namespace Rainbow.Tests
         }
 
         // SDL game-controller button numbers
-        public const int A = 0, B = 1, X = 2, Y = 3, Back = 4, Start = 6;
+        public const int A = 0, B = 1, X = 2, Y = 3, Start = 6;
 
         public void Press(int button) { Do(() => setButton(pad, button, 1)); Frames(3); }
 
