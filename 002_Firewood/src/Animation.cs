@@ -119,9 +119,10 @@ namespace Firewood
         /// </summary>
         public void Reset()
         {
-            // Only the index is cleared here; the source rectangle keeps its old position until
-            // the next frame step.
+            // The index and the source rectangle both go back to frame 0.
             currentFrame = 0;
+            rectangle.X = 0;
+            rectangle.Y = 0;
 
             nextFrameTimer.Reset();
 

@@ -15,10 +15,11 @@ namespace Firewood
             int frameEnd = input.ReadObject<int>();
 
             // The name is the asset path after its first backslash, or the whole path when there
-            // is none; 100 is passed as a fixed last argument.
+            // is none. The sheet is cut into tilesAcross by tilesDown frames, and the animation
+            // runs frameEnd - frameStart + 1 of them, 100 ms each.
             Animation retVal = new Animation(
                 input.AssetName.Substring(input.AssetName.IndexOf("\\") + 1), tex,
-                tilesAcross, tilesDown, frameStart, frameEnd, 100);
+                tilesAcross, frameEnd - frameStart + 1, tex.Width / tilesAcross, tex.Height / tilesDown, 100);
 
             return retVal;
         }

@@ -40,9 +40,8 @@ namespace Firewood
 
 		public bool Update (GameTime gameTime)
 		{
-			// ElapsedGameTime.Milliseconds is only the millisecond part of the interval, so a
-			// frame of one second or more counts as less than its length.
-			Remaining = Math.Max (Remaining - gameTime.ElapsedGameTime.Milliseconds, 0);
+			// The whole interval in milliseconds, so a frame of one second or more counts in full.
+			Remaining = Math.Max (Remaining - (int)gameTime.ElapsedGameTime.TotalMilliseconds, 0);
 			return Remaining == 0;
 		}
 

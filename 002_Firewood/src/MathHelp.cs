@@ -44,9 +44,9 @@ namespace Firewood
             // jumble the list
             for (int index = 0; index < list.Length; index++)
             {
-                // Each slot swaps with any position, not just later ones, so the orders are not
-                // equally likely.
-                int pick = rand.Next(list.Length);
+                // Each slot swaps with itself or a later position, so every order is equally
+                // likely.
+                int pick = rand.Next(index, list.Length);
                 int swap = list[index];
                 list[index] = list[pick];
                 list[pick] = swap;

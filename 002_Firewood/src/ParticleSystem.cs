@@ -122,9 +122,12 @@ namespace Firewood
 			: base(MathHelper.Lerp, start, end)
 		{ }
 
+		/// <summary>
+		/// For t from 0 to 1 each whole number from Start to End is as likely, End included.
+		/// </summary>
 		public new int Lerp (float t)
 		{
-			return (int)lerpFunction (Start, End, t);
+			return (int)Math.Min (lerpFunction (Start, End + 1, t), End);
 		}
 
 		public int Lerp (double t)

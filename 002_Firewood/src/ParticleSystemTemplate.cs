@@ -48,14 +48,17 @@ namespace Firewood
 		#region cloning
 		public object Clone()
 		{
-			// The colors are deep-copied, but the Vector3Class size fields stay shared with the
-			// original.
+			// The colors and the Vector3Class sizes are deep-copied.
 			ParticleSystemTemplate c = (ParticleSystemTemplate)this.MemberwiseClone();
 
 			c.MinStartColor = this.MinStartColor != null ? new ColorClass(MinStartColor) : null;
 			c.MaxStartColor = this.MaxStartColor != null ? new ColorClass(MaxStartColor) : null;
 			c.MinEndColor = this.MinEndColor != null ? new ColorClass(MinEndColor) : null;
 			c.MaxEndColor = this.MaxEndColor != null ? new ColorClass(MaxEndColor) : null;
+			c.MinStartSize = this.MinStartSize != null ? new Vector3Class(MinStartSize) : null;
+			c.MaxStartSize = this.MaxStartSize != null ? new Vector3Class(MaxStartSize) : null;
+			c.MinEndSize = this.MinEndSize != null ? new Vector3Class(MinEndSize) : null;
+			c.MaxEndSize = this.MaxEndSize != null ? new Vector3Class(MaxEndSize) : null;
 
 			return c;
 		}

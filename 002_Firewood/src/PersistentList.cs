@@ -35,18 +35,18 @@ namespace Firewood
 		}
 
 		/// <summary>
-		/// On a deserialize error the exception skips Close and leaves the file open.
+		/// The file is closed on a deserialize error too.
 		/// </summary>
 		public void Load (string fileName)
 		{
-			Stream stream = File.OpenRead (fileName);
+			using Stream stream = File.OpenRead (fileName);
 			List = (List<T>)serializer.Deserialize (XmlReader.Create (stream, readerSettings));
 			stream.Close ();
 		}
 
 		public void Save (string fileName)
 		{
-			Stream stream = File.Create (fileName);
+			using Stream stream = File.Create (fileName);
 			serializer.Serialize (stream, List);
 			stream.Close ();
 		}

@@ -42,8 +42,8 @@ namespace Firewood
 		/// <param name="fileName">the filename to be saved to.</param>
 		public void Save(string fileName, List<TemplateType> toFile)
 		{
-			// An exception while serializing skips Close and leaves the file open.
-			FileStream writer = File.Create(fileName);
+			// The file is closed on an exception while serializing too.
+			using FileStream writer = File.Create(fileName);
 			serializer.Serialize(writer, toFile);
 			writer.Close();
 		}
@@ -54,7 +54,7 @@ namespace Firewood
 
 		public List<TemplateType> Load(string fileName)
 		{
-			FileStream reader = File.OpenRead(fileName);
+			using FileStream reader = File.OpenRead(fileName);
 			List<TemplateType> deserialized = (List<TemplateType>)serializer.Deserialize(reader);
 			reader.Close();
 			return deserialized;

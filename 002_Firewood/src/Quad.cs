@@ -171,12 +171,14 @@ namespace Firewood
         }
 
         /// <summary>
-        /// A member copy shares the vertex array, so editing one quad's coordinates changes its
-        /// clone too.
+        /// A member copy with its own vertex array, so editing one quad's coordinates leaves its
+        /// clone as it was.
         /// </summary>
         public object Clone()
         {
-            return this.MemberwiseClone();
+            TextureQuad clone = (TextureQuad)this.MemberwiseClone();
+            clone._Vertices = (VertexPositionNormalTexture[])_Vertices.Clone();
+            return clone;
         }
 
         public Texture2D Texture { get { return _Texture; } }

@@ -60,7 +60,8 @@ namespace Firewood
 
 		/// <summary>
 		/// After a transition it recurses from the new node, so chains of true conditions all
-		/// resolve in one frame. A cycle of always-true edges recurses until the stack overflows.
+		/// resolve in one frame, and the old node's later edges are not checked. A cycle of
+		/// always-true edges recurses until the stack overflows.
 		/// </summary>
 		private void CheckEdges()
 		{
@@ -71,9 +72,8 @@ namespace Firewood
 					currentNode.Exit();
 					currentNode = edge.Destination;
 					currentNode.Enter();
-					// The loop continues over the old node's edge list after recursing, so a later
-					// true edge on the old node can fire again from wherever the chain ended.
 					CheckEdges();
+					return;
 				}
 			}
 		}
