@@ -28,6 +28,8 @@ namespace Rainbow.Tests
         private readonly Thread thread;
         private Exception failure;
         private IntPtr pad;
+        private AttachVirtual attachVirtual;
+        private JoystickOpen joystickOpen;
         private SetButton setButton;
         private SetAxis setAxis;
 
@@ -60,7 +62,7 @@ namespace Rainbow.Tests
             thread.IsBackground = true;
             thread.Start();
             started.Wait();
-            Do(AttachPad);
+            Do(() => pad = AttachPad());
             WaitUntil(() => GameState == "MainMenu", 30);
         }
 
@@ -164,9 +166,9 @@ namespace Rainbow.Tests
         // SDL game-controller button numbers
         public const int A = 0, B = 1, X = 2, Y = 3, Start = 6;
 
-        public void Press(int button) { Do(() => setButton(pad, button, 1)); Frames(3); }
+        public void Press(int button) { Set(pad, button, true); }
 
-        public void Release(int button) { Do(() => setButton(pad, button, 0)); Frames(3); }
+        public void Release(int button) { Set(pad, button, false); }
 
         public void Tap(int button) { Press(button); Release(button); }
 
@@ -179,16 +181,24 @@ namespace Rainbow.Tests
             Frames(3);
         }
 
-        private void AttachPad()
+        /// <summary>Plugs in one more virtual pad; the game reads it as the next free player.</summary>
+        public IntPtr AttachPad()
         {
-            string path = File.ReadAllLines("/proc/self/maps").Select(l => l.Split(' ').Last()).First(p => p.Contains("libSDL2"));
-            IntPtr lib = NativeLibrary.Load(path);
-            T F<T>(string name) { return Marshal.GetDelegateForFunctionPointer<T>(NativeLibrary.GetExport(lib, name)); }
-            int index = F<AttachVirtual>("SDL_JoystickAttachVirtual")(1, 6, 15, 1);
-            pad = F<JoystickOpen>("SDL_JoystickOpen")(index);
-            setButton = F<SetButton>("SDL_JoystickSetVirtualButton");
-            setAxis = F<SetAxis>("SDL_JoystickSetVirtualAxis");
+            if (setButton == null)
+            {
+                string path = File.ReadAllLines("/proc/self/maps").Select(l => l.Split(' ').Last()).First(p => p.Contains("libSDL2"));
+                IntPtr lib = NativeLibrary.Load(path);
+                T F<T>(string name) { return Marshal.GetDelegateForFunctionPointer<T>(NativeLibrary.GetExport(lib, name)); }
+                attachVirtual = F<AttachVirtual>("SDL_JoystickAttachVirtual");
+                joystickOpen = F<JoystickOpen>("SDL_JoystickOpen");
+                setButton = F<SetButton>("SDL_JoystickSetVirtualButton");
+                setAxis = F<SetAxis>("SDL_JoystickSetVirtualAxis");
+            }
+            return Do(() => joystickOpen(attachVirtual(1, 6, 15, 1)));
         }
+
+        /// <summary>Presses or lets go a button on a pad from AttachPad.</summary>
+        public void Set(IntPtr other, int button, bool down) { Do(() => setButton(other, button, (byte)(down ? 1 : 0))); Frames(3); }
 
         public void Dispose()
         {

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using Firewood;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
 using Rainbow;
 using StateMachines;
 using Xunit;
@@ -129,6 +130,12 @@ namespace Rainbow.Tests
         {
             object platform = typeof(Game).GetField("Platform", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(core);
             platform.GetType().GetProperty("IsActive").SetValue(platform, active);
+        }
+
+        private static float LoopVolume(string name)
+        {
+            var loops = (Dictionary<string, SoundEffectInstance>)typeof(SoundManager).GetField("soundLoopingInstances", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            return loops[name].Volume;
         }
 
         // ---- jobs ----
@@ -306,6 +313,21 @@ namespace Rainbow.Tests
             LevelFlow lf = Play(scripted: true);
             game.Do(() => F.SetField(lf, "isIntroTutorialComplete", true));
             game.Press(F.A);
+            // Armed while the cloud has no hill point yet: the release tutorial waits for one.
+            game.Do(() =>
+            {
+                object level = F.Field<object>(lf, "level");
+                PointTangent? point = F.Field<PointTangent?>(level, "currentPointAlongHill");
+                bool armed = F.Field<bool>(lf, "doReleaseTutorial");
+                F.SetField(lf, "doReleaseTutorial", true);
+                F.SetField(level, "currentPointAlongHill", null);
+                try { Assert.False(lf.Idle_TO_ReleaseTutorial()); }
+                finally
+                {
+                    F.SetField(level, "currentPointAlongHill", point);
+                    F.SetField(lf, "doReleaseTutorial", armed);
+                }
+            });
             game.Do(() => Place(lf, FindX(lf, lf.cloud.Position.X + 500, t => t.Y > 0.3f), 8, new Vector3(200, 200, 0)));
             game.WaitUntil(() => game.LevelState == "ReleaseTutorial", 5);
             game.Release(F.A);
@@ -397,8 +419,16 @@ namespace Rainbow.Tests
         public void PauseOnStartOrLostFocusResumesShowsChallengesPlaysAgainAndLeavesForTheMainMenu()
         {
             LevelFlow lf = Play();
+            // A tornado's wind loop plays at 0.3 of the effects volume, halved while paused.
+            game.Do(() =>
+            {
+                SoundManager.soundSettingsVolume = 1;
+                SoundManager.PlayLoopingSound("Audio\\WindLoop");
+                SoundManager.SetLoopingSoundInstanceVolume("Audio\\WindLoop", 0.3f);
+            });
             game.Tap(F.Start);
             Assert.Equal("Pause", game.LevelState);
+            Assert.Equal(0.15f, game.Do(() => LoopVolume("Audio\\WindLoop")), 3);
             game.WaitUntil(() => F.Field<UIButton>(lf, "resumeButton").transitionTimer.IsDone);
             game.Do(() => F.SetField(lf, "CurrentPauseMenuSelection", EPauseScreenSelections.Resume));
 
@@ -411,11 +441,18 @@ namespace Rainbow.Tests
             game.Flick(0, 1);
             game.Tap(F.A);
             Assert.Equal("Idle", game.LevelState);
+            Assert.Equal(0.3f, game.Do(() => LoopVolume("Audio\\WindLoop")), 3);
 
-            // The window losing focus pauses as Start does.
-            game.Do(() => Focus(game.Game, false));
+            // The window losing focus pauses as Start does. Effects at 0 then, and raised before
+            // B resumes: the wind is heard again.
+            game.Do(() => { SoundManager.soundSettingsVolume = 0; Focus(game.Game, false); });
             game.WaitUntil(() => game.LevelState == "Pause", 5);
-            game.Do(() => Focus(game.Game, true));
+            game.Do(() => { SoundManager.soundSettingsVolume = 1; Focus(game.Game, true); });
+            Assert.Equal(0f, game.Do(() => LoopVolume("Audio\\WindLoop")));
+            game.Tap(F.B);
+            Assert.Equal("Idle", game.LevelState);
+            Assert.Equal(0.3f, game.Do(() => LoopVolume("Audio\\WindLoop")), 3);
+            game.Tap(F.Start);
             game.WaitUntil(() => F.Field<UIButton>(lf, "resumeButton").transitionTimer.IsDone);
             game.Flick(0, 1);
             game.Flick(0, 1);
@@ -436,6 +473,13 @@ namespace Rainbow.Tests
         {
             LevelFlow lf = Play();
             int distance = 0;
+            // Start in the frame the run ends: only the first of the two edges is taken.
+            game.Do(() => { F.SetField(lf, "isPaused", true); lf.IsGameOver = true; });
+            game.Frames(1);
+            Assert.Equal("Pause", game.LevelState);
+            game.Do(() => lf.IsGameOver = false);
+            game.Tap(F.B);
+            Assert.Equal("Idle", game.LevelState);
             game.Do(() => { Place(lf, 1254, 60, new Vector3(200, 0, 0)); lf.cloud.life = 0; });
             game.WaitUntil(() => game.LevelState == "DeathSequence", 5);
             PastResults();
@@ -507,6 +551,14 @@ namespace Rainbow.Tests
         public void LifeDrainsEachSecondAndTheRunEndsAtZeroOrPastTheLastHill()
         {
             LevelFlow lf = Play();
+            // A tail shorter than the gap to its newest point: every point goes, and play goes on.
+            game.Do(() =>
+            {
+                float multiplier = GameParams.Active.TailLengthMultiplierX;
+                GameParams.Active.TailLengthMultiplierX = 0;
+                try { lf.cloud.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16))); }
+                finally { GameParams.Active.TailLengthMultiplierX = multiplier; }
+            });
             game.Do(() => { Place(lf, lf.cloud.Position.X + 500, 2000, new Vector3(200, 300, 0)); lf.cloud.life = 50; F.SetField(lf, "isOverCloudTouchLine", true); });
             game.Frames(30);
             Assert.InRange(game.Do(() => lf.cloud.life), 46, 49.9f);

@@ -83,6 +83,11 @@ namespace Rainbow.Tests
                     Assert.Equal(target == 0 ? 1 : 0, Targets()[0]);
                     Assert.Contains(4321, Core.userData.savegameData.topScores);
                     Assert.Equal(77, Core.userData.savegameData.totalPeopleEaten);
+
+                    // A save cut short loads as the defaults, and the file is closed again.
+                    File.WriteAllText(SaveFile, "<SaveData><topScores>");
+                    Assert.False(ApplicationData.Load(Core.device).settingsSaved);
+                    using (File.Open(SaveFile, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
                 });
             }
             finally

@@ -26,7 +26,8 @@ namespace Rainbow
 
         /// <summary>
         /// Nothing is written in trial mode or without a connected device. Any storage or
-        /// serialization failure is swallowed, so a failed save is silent.
+        /// serialization failure is swallowed, so a failed save is silent; the stream and the
+        /// container are disposed either way.
         /// </summary>
         public void Save(StorageDevice device)
         {
@@ -41,7 +42,7 @@ namespace Rainbow
                     // storage is busy.
                     asyncResult.AsyncWaitHandle.WaitOne();
 
-                    StorageContainer container = device.EndOpenContainer(asyncResult);
+                    using StorageContainer container = device.EndOpenContainer(asyncResult);
                     // Close the wait handle.
                     asyncResult.AsyncWaitHandle.Close();
                     // The old file is deleted first so CreateFile starts from empty and no stale
@@ -49,7 +50,7 @@ namespace Rainbow
                     if (container.FileExists(filename))
                         container.DeleteFile(filename);
 
-                    Stream stream = container.CreateFile(filename);
+                    using Stream stream = container.CreateFile(filename);
                     XmlSerializer serializer = new XmlSerializer(typeof(SaveData));
                     serializer.Serialize(stream, savegameData);
                     stream.Close();
@@ -64,7 +65,8 @@ namespace Rainbow
 
         /// <summary>
         /// Always returns a SaveData. When the device is missing, the file is absent or reading
-        /// fails, it is a fresh default object, so callers need no null check.
+        /// fails, it is a fresh default object, so callers need no null check. The stream and the
+        /// container are disposed either way.
         /// </summary>
         public static SaveData Load(StorageDevice device)
         {
@@ -77,13 +79,12 @@ namespace Rainbow
 
                     asyncResult.AsyncWaitHandle.WaitOne();
 
-                    StorageContainer container = device.EndOpenContainer(asyncResult);
+                    using StorageContainer container = device.EndOpenContainer(asyncResult);
                     asyncResult.AsyncWaitHandle.Close();
                     if (container.FileExists(filename))
                     {
 
-                        Stream stream;
-                        stream = container.OpenFile(filename, FileMode.Open);
+                        using Stream stream = container.OpenFile(filename, FileMode.Open);
                         XmlSerializer serializer = new XmlSerializer(typeof(SaveData));
                         storedSaveData = (SaveData)serializer.Deserialize(stream);
                         stream.Close();

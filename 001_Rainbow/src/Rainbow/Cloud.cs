@@ -187,9 +187,9 @@ namespace Rainbow
                 // A segment starts at TailStartHeight and heads toward a height set by recent
                 // average speed.
                 t.heightVel = (reqHeightAtEnd - t.height) / 3.0f;
-                // prog grows by incr on each pass while lastRainbowPos has already moved. The
-                // steps therefore get longer after the first one in a frame.
-                lastRainbowPos += prog * d;
+                // prog grows by incr on each pass and is measured from where the trail stood at the
+                // start of the frame (Position - d), so the points are evenly spaced.
+                lastRainbowPos = Position - d + prog * d;
                 t.pos = lastRainbowPos;
                 tailSegs.Enqueue(t);
                 prog += incr;
@@ -210,12 +210,13 @@ namespace Rainbow
             if (tailSegs.Count > 0)
             {
                 WAKA = tailSegs.Peek();
-                // Drops the oldest segments that are farther behind than tailLength. This peeks
-                // again after every dequeue, so it assumes at least one segment is always in
-                // range.
+                // Drops the oldest segments that are farther behind than tailLength, and stops
+                // when none is left.
                 while (Position.X - WAKA.pos.X > tailLength)
                 {
                     tailSegs.Dequeue();
+                    if (tailSegs.Count == 0)
+                        break;
                     WAKA = tailSegs.Peek();
                 }
             }

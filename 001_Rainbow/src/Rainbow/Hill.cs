@@ -189,7 +189,7 @@ namespace Rainbow
                 {
                     PointTangent? ret = GetPointAtX(x, ref curves[i]);
                     if (ret != null)
-                        return bottoms[i];
+                        return Position.Y + bottoms[i];
                 }
             }
             return null;

@@ -40,12 +40,12 @@ namespace Rainbow
         public static PlayerIndex controllingPlayer = PlayerIndex.One;
 
         /// <summary>
-        /// Scans only players One to Three, and the first pad with Start or A held wins. It returns
+        /// Scans players One to Four, and the first pad with Start or A held wins. It returns
         /// true once a player is chosen so the caller can leave the title screen.
         /// </summary>
         public static bool GetControllingPlayerIndex()
         {
-            for (int i = 0; i <= (int)PlayerIndex.Three; i++)
+            for (int i = 0; i <= (int)PlayerIndex.Four; i++)
             {
                 PlayerIndex index = (PlayerIndex)i;
                 GamePadState state = GamePad.GetState(index);

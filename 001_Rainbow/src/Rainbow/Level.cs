@@ -716,7 +716,7 @@ namespace Rainbow
                 if (easy >= template.Easy && medium >= template.Medium && hard >= template.Hard)
                     complete = true;
 
-                rand = RandManager.rand.Next(2);
+                rand = RandManager.rand.Next(3);
                 
                 if (easy < template.Easy)
                 {

@@ -168,6 +168,7 @@ namespace Rainbow
                 {
                     LinesQueue.Enqueue(s);
                 }
+                BlockIndexBeingSilenced = 0;
                 LineIndexBeingSilenced = 0;
                 isTalking = false;
                 StartTalkingBeingSilenced();

@@ -18,6 +18,8 @@ namespace Rainbow
         #region private variables
         private static Dictionary<string, SoundEffect> sounds = new Dictionary<string, SoundEffect>();
         private static Dictionary<string, SoundEffectInstance> soundLoopingInstances = new Dictionary<string, SoundEffectInstance>();
+        // The level each looping instance was last set to, before the global effects volume.
+        private static Dictionary<string, float> soundLoopingVolumes = new Dictionary<string, float>();
         private static Dictionary<string, SoundEffect> musicLoops = new Dictionary<string, SoundEffect>();
         private static Dictionary<string, SoundEffectInstance> musicLoopInstances = new Dictionary<string, SoundEffectInstance>();
         private static List<SoundEffect> peopleEatSounds;
@@ -327,6 +329,7 @@ namespace Rainbow
             {
                 // A single instance per name, so a looping sound can never overlap itself.
                 soundLoopingInstances.Add(assetName, sound.CreateInstance());
+                soundLoopingVolumes.Add(assetName, 1f);
             }
         }
 
@@ -390,11 +393,12 @@ namespace Rainbow
 
             foreach (string key in soundLoopingInstances.Keys)
             {
-                // Instances that were silenced at 0 stay silent when the global level changes.
-                if (soundLoopingInstances[key].Volume != 0)
+                // Instances that were silenced at 0 stay silent when the global level changes; the
+                // others keep their own level under the new global volume.
+                if (soundLoopingVolumes[key] != 0)
                 {
                     //Reset the volume
-                    SetLoopingSoundInstanceVolume(key, soundVolume);
+                    SetLoopingSoundInstanceVolume(key, soundLoopingVolumes[key]);
                 }
 
             }
@@ -441,6 +445,7 @@ namespace Rainbow
             if (soundLoopingInstances.TryGetValue(name, out soundInstance))
             {
                 volume = MathHelper.Clamp(volume, 0, 1);
+                soundLoopingVolumes[name] = volume;
 
                 
 

@@ -97,9 +97,9 @@ namespace Rainbow
                 float yScaleAdjust = Sprite.Scale.Y - (Sprite.Scale.Y * scale);
 
                 // Grows the rectangle by the same amount at both ends. At width 100 and scale 1.1
-                // the adjust is -10, giving x+10 and width 90, so the drawn rectangle is also the
+                // the adjust is -10, giving x-5 and width 110, so the drawn rectangle is also the
                 // hit area.
-                hitBox = new Rectangle((int)(inPos.X - xScaleAdjust), (int)(inPos.Y - yScaleAdjust), (int)(Sprite.Scale.X + xScaleAdjust), (int)(Sprite.Scale.Y + yScaleAdjust));
+                hitBox = new Rectangle((int)(inPos.X + xScaleAdjust / 2), (int)(inPos.Y + yScaleAdjust / 2), (int)(Sprite.Scale.X - xScaleAdjust), (int)(Sprite.Scale.Y - yScaleAdjust));
             }
         }
 
@@ -113,14 +113,14 @@ namespace Rainbow
 
             tangentForBounce = 0.3f;
 
-            // Scale 0 hides the button in Draw, and the hit box becomes twice the sprite size
-            // about the in position.
+            // Scale 0 hides the button in Draw, and the hit box shrinks to nothing at the
+            // button's centre.
             scale = 0f;
 
             float xScaleAdjust = Sprite.Scale.X - (Sprite.Scale.X * scale);
             float yScaleAdjust = Sprite.Scale.Y - (Sprite.Scale.Y * scale);
 
-            hitBox = new Rectangle((int)(inPos.X - xScaleAdjust), (int)(inPos.Y - yScaleAdjust), (int)(Sprite.Scale.X + xScaleAdjust), (int)(Sprite.Scale.Y + yScaleAdjust));
+            hitBox = new Rectangle((int)(inPos.X + xScaleAdjust / 2), (int)(inPos.Y + yScaleAdjust / 2), (int)(Sprite.Scale.X - xScaleAdjust), (int)(Sprite.Scale.Y - yScaleAdjust));
         }
         #endregion
 

@@ -697,6 +697,8 @@ namespace StateMachines
 
         public void MainMenu_Exit()
         {
+            // A sign-out on the main menu sets this, and it must not send the next screen back.
+            goToMainMenu = false;
             this.TransitionOutMainMenuButtons();
         }
 
@@ -800,6 +802,7 @@ namespace StateMachines
                     Core.userData.AddSettings(SoundManager.musicSettingsVolume, SoundManager.soundSettingsVolume, !Core.isTutorialTurnedOff, !Core.isMonologueSilenced, !Core.isScriptedTutorialTurnedOff, !Core.isOilTutorialTurnedOff, Core.MonologueBlockIndex);
                     Core.userData.Save(Core.device);
                     
+                    instructionScreenIndex = 0;
                     this.goToLevel = true;
                 }
             }

@@ -1536,7 +1536,7 @@ namespace StateMachines
         public bool Idle_TO_ReleaseTutorial()
         {
             //tutorial
-            if (doReleaseTutorial && level.currentPointAlongHill.Value.T.Y > -0.1f)
+            if (doReleaseTutorial && level.currentPointAlongHill.HasValue && level.currentPointAlongHill.Value.T.Y > -0.1f)
             {
                 return true;
             }
@@ -2014,7 +2014,7 @@ namespace StateMachines
         {
             introTransitionTimer.Update(time);
 
-            Rectangle viewBounds = camera.getViewBounds(0);
+            viewBounds = camera.getViewBounds(0);
 
             cloud.Update(time);
             level.Update(time, viewBounds);
@@ -2081,7 +2081,7 @@ namespace StateMachines
         {
             introTransitionTimer.Update(time);
 
-            Rectangle viewBounds = camera.getViewBounds(0);
+            viewBounds = camera.getViewBounds(0);
 
             cloud.Update(time);
             level.Update(time, viewBounds);
