@@ -41,14 +41,12 @@ namespace Firewood
 		{
 			using Stream stream = File.OpenRead (fileName);
 			List = (List<T>)serializer.Deserialize (XmlReader.Create (stream, readerSettings));
-			stream.Close ();
 		}
 
 		public void Save (string fileName)
 		{
 			using Stream stream = File.Create (fileName);
 			serializer.Serialize (stream, List);
-			stream.Close ();
 		}
 		
 		public void LoadFromXml (string xml)

@@ -45,7 +45,6 @@ namespace Firewood
 			// The file is closed on an exception while serializing too.
 			using FileStream writer = File.Create(fileName);
 			serializer.Serialize(writer, toFile);
-			writer.Close();
 		}
 		public void Save(string fileName)
 		{
@@ -56,7 +55,6 @@ namespace Firewood
 		{
 			using FileStream reader = File.OpenRead(fileName);
 			List<TemplateType> deserialized = (List<TemplateType>)serializer.Deserialize(reader);
-			reader.Close();
 			return deserialized;
 		}
 

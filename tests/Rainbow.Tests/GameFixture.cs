@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -7,6 +8,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using Firewood;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
 using Rainbow;
 using StateMachines;
 using Xunit;
@@ -156,6 +158,13 @@ namespace Rainbow.Tests
         public static void SetField(object owner, string name, object value)
         {
             owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(owner, value);
+        }
+
+        /// <summary>The volume of one of SoundManager's loop instances, from the named table.</summary>
+        public static float LoopVolume(string table, string name)
+        {
+            var loops = (Dictionary<string, SoundEffectInstance>)typeof(SoundManager).GetField(table, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            return loops[name].Volume;
         }
 
         private static string StateName(StateMachine machine)

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using Firewood;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Audio;
 using Rainbow;
 using StateMachines;
 using Xunit;
@@ -130,12 +129,6 @@ namespace Rainbow.Tests
         {
             object platform = typeof(Game).GetField("Platform", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(core);
             platform.GetType().GetProperty("IsActive").SetValue(platform, active);
-        }
-
-        private static float LoopVolume(string name)
-        {
-            var loops = (Dictionary<string, SoundEffectInstance>)typeof(SoundManager).GetField("soundLoopingInstances", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            return loops[name].Volume;
         }
 
         // ---- jobs ----
@@ -428,7 +421,7 @@ namespace Rainbow.Tests
             });
             game.Tap(F.Start);
             Assert.Equal("Pause", game.LevelState);
-            Assert.Equal(0.15f, game.Do(() => LoopVolume("Audio\\WindLoop")), 3);
+            Assert.Equal(0.15f, game.Do(() => F.LoopVolume("soundLoopingInstances", "Audio\\WindLoop")), 3);
             game.WaitUntil(() => F.Field<UIButton>(lf, "resumeButton").transitionTimer.IsDone);
             game.Do(() => F.SetField(lf, "CurrentPauseMenuSelection", EPauseScreenSelections.Resume));
 
@@ -441,17 +434,17 @@ namespace Rainbow.Tests
             game.Flick(0, 1);
             game.Tap(F.A);
             Assert.Equal("Idle", game.LevelState);
-            Assert.Equal(0.3f, game.Do(() => LoopVolume("Audio\\WindLoop")), 3);
+            Assert.Equal(0.3f, game.Do(() => F.LoopVolume("soundLoopingInstances", "Audio\\WindLoop")), 3);
 
             // The window losing focus pauses as Start does. Effects at 0 then, and raised before
             // B resumes: the wind is heard again.
             game.Do(() => { SoundManager.soundSettingsVolume = 0; Focus(game.Game, false); });
             game.WaitUntil(() => game.LevelState == "Pause", 5);
             game.Do(() => { SoundManager.soundSettingsVolume = 1; Focus(game.Game, true); });
-            Assert.Equal(0f, game.Do(() => LoopVolume("Audio\\WindLoop")));
+            Assert.Equal(0f, game.Do(() => F.LoopVolume("soundLoopingInstances", "Audio\\WindLoop")));
             game.Tap(F.B);
             Assert.Equal("Idle", game.LevelState);
-            Assert.Equal(0.3f, game.Do(() => LoopVolume("Audio\\WindLoop")), 3);
+            Assert.Equal(0.3f, game.Do(() => F.LoopVolume("soundLoopingInstances", "Audio\\WindLoop")), 3);
             game.Tap(F.Start);
             game.WaitUntil(() => F.Field<UIButton>(lf, "resumeButton").transitionTimer.IsDone);
             game.Flick(0, 1);

@@ -4,7 +4,6 @@ using System.IO;
 using System.Reflection;
 using Firewood;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
 using StateMachines;
 using Xunit;
@@ -31,8 +30,7 @@ namespace Rainbow.Tests
 
         private static float MusicLoop()
         {
-            var loops = (Dictionary<string, SoundEffectInstance>)typeof(SoundManager).GetField("musicLoopInstances", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            return loops["Audio\\BasicLoop"].Volume;
+            return GameFixture.LoopVolume("musicLoopInstances", "Audio\\BasicLoop");
         }
 
         private void Move(EMainMenuSelections entry)

@@ -53,9 +53,6 @@ namespace Rainbow
                     using Stream stream = container.CreateFile(filename);
                     XmlSerializer serializer = new XmlSerializer(typeof(SaveData));
                     serializer.Serialize(stream, savegameData);
-                    stream.Close();
-                    stream.Dispose();
-                    container.Dispose();
                 }
                 catch
                 {
@@ -87,10 +84,7 @@ namespace Rainbow
                         using Stream stream = container.OpenFile(filename, FileMode.Open);
                         XmlSerializer serializer = new XmlSerializer(typeof(SaveData));
                         storedSaveData = (SaveData)serializer.Deserialize(stream);
-                        stream.Close();
-                        stream.Dispose();
                     }
-                    container.Dispose();
                 }
                 catch { }
             }
