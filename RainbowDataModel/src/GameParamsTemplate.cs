@@ -162,9 +162,7 @@ namespace RainbowDataModel
         {
             // Every member is a value type or a string, so the clone shares nothing that can
             // change.
-            GameParamsTemplate clone = (GameParamsTemplate)MemberwiseClone();
-
-            return clone;
+            return MemberwiseClone();
         }
 
 	}

@@ -18,7 +18,7 @@ namespace RainbowDataModel
         /// </summary>
         public object Clone()
         {
-            return (LevelReference)MemberwiseClone();
+            return MemberwiseClone();
         }
 	}
 }

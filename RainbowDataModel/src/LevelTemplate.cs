@@ -62,9 +62,7 @@ namespace RainbowDataModel
         {
             // This is a shallow copy. HillSections stays the same list, so adding or removing
             // hills on the clone also changes the original.
-            LevelTemplate clone = (LevelTemplate)MemberwiseClone();
-
-            return clone;
+            return MemberwiseClone();
         }
     }
 }
