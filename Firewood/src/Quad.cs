@@ -77,7 +77,6 @@ namespace Firewood
         {
             //create a array of default unit quad size, defined straight forwardly
             UNIT = new VertexPositionNormalTexture[4];
-            UNIT = new VertexPositionNormalTexture[4];
             // A unit square centred on the origin, running clockwise from the top left, with the
             // image upright.
             UNIT[0].Position = new Vector3(-0.5f, +0.5f, 0f);
@@ -108,7 +107,7 @@ namespace Firewood
             this.Rotation = 0f;
             // With a region the scale is its pixel size, so a 64x32 region gives 64 by 32;
             // otherwise 1 by 1.
-            Scale = (region != null && region.HasValue) ? new Vector2(region.Value.Width, region.Value.Height) : new Vector2(1, 1);
+            Scale = region.HasValue ? new Vector2(region.Value.Width, region.Value.Height) : new Vector2(1, 1);
             // Each quad must own its own vertex array, because its texture coordinates are written
             // per instance.
             _Vertices = (VertexPositionNormalTexture[])TextureQuad.UNIT.Clone();
@@ -154,7 +153,7 @@ namespace Firewood
             float top = 0f;
             float bottom = 1f;
 
-            if (region != null && region.HasValue)
+            if (region.HasValue)
             {
                 // Pixel edges become 0 to 1 coordinates: region x 32 to 64 on a 128-wide texture
                 // gives 0.25 to 0.5. Out-of-range parts are clamped.

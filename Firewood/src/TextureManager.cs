@@ -232,8 +232,7 @@ namespace Firewood
                 idxs[i * 6 + 4] = (short)(i * 4 + 2);
                 idxs[i * 6 + 5] = (short)(i * 4 + 3);
 
-				// Same as i++.
-				i -= -1;
+				i++;
 			}
 		}
 		
