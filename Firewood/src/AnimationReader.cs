@@ -17,11 +17,9 @@ namespace Firewood
             // The name is the asset path after its first backslash, or the whole path when there
             // is none. The sheet is cut into tilesAcross by tilesDown frames, and the animation
             // runs frameEnd - frameStart + 1 of them, 100 ms each.
-            Animation retVal = new Animation(
+            return new Animation(
                 input.AssetName.Substring(input.AssetName.IndexOf("\\") + 1), tex,
                 tilesAcross, frameEnd - frameStart + 1, tex.Width / tilesAcross, tex.Height / tilesDown, 100);
-
-            return retVal;
         }
     }
 

@@ -73,9 +73,7 @@ namespace Firewood
             var near = Viewport.Unproject(new Vector3(screenSpace.X, screenSpace.Y, 0.0f), Projection, View, Matrix.Identity);
             var far = Viewport.Unproject(new Vector3(screenSpace.X, screenSpace.Y, 1.0f), Projection, View, Matrix.Identity);
             // For example, with near.Z = 10, far.Z = -90 and planePos = 0, t is 0.1.
-            Vector3 result = Vector3.Lerp(near, far, (planePos - near.Z) / (far.Z - near.Z));
-
-            return result;
+            return Vector3.Lerp(near, far, (planePos - near.Z) / (far.Z - near.Z));
         }
     }
 

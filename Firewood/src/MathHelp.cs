@@ -7,14 +7,12 @@ namespace Firewood
     {
         public static double DegreeToRadian(double d)
         {
-            double radianValue = Math.PI * d / 180.0;
-            return radianValue;
+            return Math.PI * d / 180.0;
         }
 
         public static double RadianToDegree(double r)
         {
-            double degreeValue = 180.0 * r / Math.PI;
-            return degreeValue;
+            return 180.0 * r / Math.PI;
         }
 
         /// <summary>

@@ -147,14 +147,14 @@ namespace Firewood
         {
             // A sprite with a region is scaled up to the region size in pixels; without a region
             // the base size is one unit.
-            var scale = (sprite.Region.HasValue ? new Vector2(sprite.Region.Value.Width, (float)sprite.Region.Value.Height) : Vector2.One);
+            var scale = (sprite.Region.HasValue ? new Vector2(sprite.Region.Value.Width, sprite.Region.Value.Height) : Vector2.One);
 
             sprite.Scale = scale * new Vector2(CurrentScale.X, CurrentScale.Y);
             sprite.Rotation = CurrentRotation;
             sprite.Translation = Pos;
             sprite.Tint = CurrentColor.ToVector3();
             // Alpha is mapped from 0..255 to 0..1; the tint above carries only the RGB channels.
-            sprite.Opacity = (float)CurrentColor.A / 255f;
+            sprite.Opacity = CurrentColor.A / 255f;
 
             sprite.Render(device, effect);
         }

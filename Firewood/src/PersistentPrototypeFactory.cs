@@ -54,8 +54,7 @@ namespace Firewood
 		public List<TemplateType> Load(string fileName)
 		{
 			using FileStream reader = File.OpenRead(fileName);
-			List<TemplateType> deserialized = (List<TemplateType>)serializer.Deserialize(reader);
-			return deserialized;
+			return (List<TemplateType>)serializer.Deserialize(reader);
 		}
 
 		public void Load(Microsoft.Xna.Framework.Content.ContentManager content, string fileName)

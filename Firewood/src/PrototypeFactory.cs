@@ -47,8 +47,7 @@ namespace Firewood
                     string.Format("Prototype Does not exist: Name {0} of type {1}", name, typeof(U))
                 );
             }
-            var prototype = prototypeRegistry[name];
-            return (U)prototype.Clone();
+            return (U)prototypeRegistry[name].Clone();
         }
     }
 }
