@@ -264,8 +264,8 @@ namespace Firewood
 
 			Random rand = RandManager.rand;
 
-			int q = numParticles.Lerp (rand.NextDouble ());
-			for (int i = 0; i < q; i++) {
+			int particleCount = numParticles.Lerp (rand.NextDouble ());
+			for (int i = 0; i < particleCount; i++) {
 				Matrix accelRot = Matrix.CreateRotationZ ((float)MathHelp.DegreeToRadian (accelAngle.Lerp (rand.NextDouble ())));
 				Vector3 accel = new Vector3 (Vector2.Transform (Vector2.UnitX, accelRot) * accelMag.Lerp (rand.NextDouble ()), 0);
 				Matrix velRot = Matrix.CreateRotationZ ((float)MathHelp.DegreeToRadian (velAngle.Lerp (rand.NextDouble ())));

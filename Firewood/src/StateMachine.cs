@@ -183,7 +183,7 @@ namespace Firewood
 			// SingleOrDefault fails on duplicates.
 			result[0].Edges = new List<StateEdge>();
 			StateEdge edge;
-			StateNode destination;
+			StateNode source;
 			{
 				edge = new StateEdge();
 				edge.Condition = () => true;
@@ -196,8 +196,8 @@ namespace Firewood
 			// now go through all the data were created, and add the edges.
 			foreach (var stateData in template.States)
 			{
-				destination = result.Single(s => s.Name == stateData.Name); // again, this will throw an exception if there are multiple or none of them.
-				destination.Edges = new List<StateEdge>();
+				source = result.Single(s => s.Name == stateData.Name); // again, this will throw an exception if there are multiple or none of them.
+				source.Edges = new List<StateEdge>();
 				
 				foreach (var edgeData in stateData.Edges)
 				{
@@ -209,7 +209,7 @@ namespace Firewood
 					else
 						edge.Condition = (Func<bool>)Delegate.CreateDelegate(typeof(Func<bool>), sm._StateObject, method);
 					edge.Destination = result.Where(s => s.Name == edgeData.Destination).Single(); // this will throw an exception if no option or multiple options exist.
-					destination.Edges.Add(edge);
+					source.Edges.Add(edge);
 				}
 			}
 
