@@ -51,14 +51,14 @@ namespace Rainbow
         {
             // 1250 ms fill animation shared by the results intro and outro.
             this.FillBarTimer = new GameTimer();
-            this.FillBarTimer.Duration = 0x4e2;
+            this.FillBarTimer.Duration = 1250;
             this.ToastTimers = new List<GameTimer>();
             for (int o = 0; o < 3; o++)
             {
-                GameTimer item = new GameTimer();
+                GameTimer toastTimer = new GameTimer();
                 // Each of the three toast timers runs for 2500 ms.
-                item.Duration = 0x9c4;
-                this.ToastTimers.Add(item);
+                toastTimer.Duration = 2500;
+                this.ToastTimers.Add(toastTimer);
             }
             this.ChallengeBubble = TextureQuad.FromTextureRegion(TextureRegion.factory.Create("ScreenBubble"));
             this.ChallengeBubble.FixedScaleDelta = 1f;
@@ -95,7 +95,7 @@ namespace Rainbow
             this.AllChallengesMaxProgressThisRound = new List<float>();
             // Fifteen slots, one per challenge type, in the order FromTemplate adds them; every
             // per-challenge list uses this indexing.
-            for (int i = 0; i < 15; i++)
+            for (int i = 0; i < (int)ChallengeTypes.Count; i++)
             {
                 this.AllChallengeCurrentProgress.Add(0f);
                 this.AllChallengeCurrentProgressForDisplay.Add(0);
@@ -114,12 +114,12 @@ namespace Rainbow
             else
             {
                 this.AllChallengeCurrentTarget = new List<int>();
-                for (int n = 0; n < 15; n++)
+                for (int n = 0; n < (int)ChallengeTypes.Count; n++)
                 {
                     this.AllChallengeCurrentTarget.Add(0);
                 }
                 this.AllChallengeFinalComplete = new List<bool>();
-                for (int m = 0; m < 15; m++)
+                for (int m = 0; m < (int)ChallengeTypes.Count; m++)
                 {
                     this.AllChallengeFinalComplete.Add(false);
                 }
@@ -131,7 +131,7 @@ namespace Rainbow
             this.ActiveChallengeCompleteThisRound = new List<bool>();
             this.ActiveChallengeFillBarWidthMultipliers = new List<float>();
             // These lists use the challenge type as index, not the slot within the active set.
-            for (int j = 0; j < 15; j++)
+            for (int j = 0; j < (int)ChallengeTypes.Count; j++)
             {
                 this.ActiveChallengeComplete.Add(false);
                 this.ActiveChallengeCompleteThisRound.Add(false);
@@ -204,19 +204,19 @@ namespace Rainbow
             this.FillBarTimer.Update(time);
             // Fraction of the fill animation elapsed, rising from 0 to 1. With the 1250 ms
             // duration and 500 ms remaining this gives 1 - 500/1250 = 0.6.
-            float num = 1f - (((float)this.FillBarTimer.Remaining) / ((float)this.FillBarTimer.Duration));
+            float fillFraction = 1f - (((float)this.FillBarTimer.Remaining) / ((float)this.FillBarTimer.Duration));
             foreach (int i in this.ActiveChallengeIndices)
             {
                 // For a completed challenge the target index has already been advanced, so the
                 // target just met is one back; an unfinished one uses the current index. With
                 // three targets a completed final level has index 3, so the minus one keeps the
                 // lookup inside the list.
-                int num3 = this.ActiveChallengeComplete[i] ? this.AllChallengeTargets[i][this.AllChallengeCurrentTarget[i] - 1] : this.AllChallengeTargets[i][this.AllChallengeCurrentTarget[i]];
+                int target = this.ActiveChallengeComplete[i] ? this.AllChallengeTargets[i][this.AllChallengeCurrentTarget[i] - 1] : this.AllChallengeTargets[i][this.AllChallengeCurrentTarget[i]];
                 // Challenges completed in an earlier round are shown full at once instead of
                 // animating again.
                 if (this.ActiveChallengeComplete[i] && !this.ActiveChallengeCompleteThisRound[i])
                 {
-                    this.AllChallengeCurrentProgressForDisplay[i] = num3;
+                    this.AllChallengeCurrentProgressForDisplay[i] = target;
                     this.ActiveChallengeFillBarWidthMultipliers[i] = 1f;
                 }
                 else if (!this.FillBarTimer.IsDone)
@@ -226,11 +226,11 @@ namespace Rainbow
                     {
                         // Scales the real progress by the elapsed fraction, so progress 40 at
                         // fraction 0.6 shows 24. The cast truncates toward zero.
-                        this.AllChallengeCurrentProgressForDisplay[i] = (int)(num * this.AllChallengeCurrentProgress[i]);
+                        this.AllChallengeCurrentProgressForDisplay[i] = (int)(fillFraction * this.AllChallengeCurrentProgress[i]);
                         // Bar width is the animated share of the target, so progress 40 against a
                         // target of 80 at fraction 0.6 gives 0.6 * 0.5 = 0.3, which is 192 of the
                         // 640 pixel bar.
-                        this.ActiveChallengeFillBarWidthMultipliers[i] = num * (this.AllChallengeCurrentProgress[i] / ((float)num3));
+                        this.ActiveChallengeFillBarWidthMultipliers[i] = fillFraction * (this.AllChallengeCurrentProgress[i] / target);
                     }
                 }
                 else
@@ -238,7 +238,7 @@ namespace Rainbow
                     // Once the timer is done the display snaps to the exact progress value and bar
                     // share.
                     this.AllChallengeCurrentProgressForDisplay[i] = (int)this.AllChallengeCurrentProgress[i];
-                    this.ActiveChallengeFillBarWidthMultipliers[i] = this.AllChallengeCurrentProgress[i] / ((float)num3);
+                    this.ActiveChallengeFillBarWidthMultipliers[i] = this.AllChallengeCurrentProgress[i] / target;
                 }
             }
         }
@@ -248,16 +248,16 @@ namespace Rainbow
             this.FillBarTimer.Update(time);
             // Remaining fraction, falling from 1 to 0, so bars drain back to empty during the
             // outro instead of filling.
-            float num = ((float)this.FillBarTimer.Remaining) / ((float)this.FillBarTimer.Duration);
+            float remainingFraction = ((float)this.FillBarTimer.Remaining) / ((float)this.FillBarTimer.Duration);
             foreach (int i in this.ActiveChallengeIndices)
             {
                 if (!this.ActiveChallengeComplete[i])
                 {
-                    int num3 = this.AllChallengeTargets[i][this.AllChallengeCurrentTarget[i]];
+                    int target = this.AllChallengeTargets[i][this.AllChallengeCurrentTarget[i]];
                     if (!this.FillBarTimer.IsDone)
                     {
-                        this.AllChallengeCurrentProgressForDisplay[i] = (int)(num * this.AllChallengeCurrentProgress[i]);
-                        this.ActiveChallengeFillBarWidthMultipliers[i] = num * (this.AllChallengeCurrentProgress[i] / ((float)num3));
+                        this.AllChallengeCurrentProgressForDisplay[i] = (int)(remainingFraction * this.AllChallengeCurrentProgress[i]);
+                        this.ActiveChallengeFillBarWidthMultipliers[i] = remainingFraction * (this.AllChallengeCurrentProgress[i] / target);
                     }
                     else
                     {
@@ -289,47 +289,47 @@ namespace Rainbow
                 this.ActiveChallengeComplete[i] = false;
                 this.ActiveChallengeCompleteThisRound[i] = false;
             }
-            int num2 = 3;
-            int num3 = 0;
-            foreach (bool flag in this.AllChallengeFinalComplete)
+            int challengesToPick = 3;
+            int openChallengeCount = 0;
+            foreach (bool isFinalComplete in this.AllChallengeFinalComplete)
             {
-                if (!flag)
+                if (!isFinalComplete)
                 {
-                    num3++;
+                    openChallengeCount++;
                 }
             }
             // Caps the number to pick at the count still open; without it the loop below would
             // never end once fewer than three remain. With none open nothing is picked.
-            if (num3 < num2)
+            if (openChallengeCount < challengesToPick)
             {
-                num2 = num3;
+                challengesToPick = openChallengeCount;
             }
-            while (this.ActiveChallengeIndices.Count < num2)
+            while (this.ActiveChallengeIndices.Count < challengesToPick)
             {
                 // Random draws repeat until an open index not already picked comes up, so the loop
                 // length is unbounded but finishes because enough open entries exist.
-                int item = RandManager.rand.Next(this.AllChallengeFinalComplete.Count);
-                if ((!this.AllChallengeFinalComplete[item] && !this.ActiveChallengeIndices.Contains(item)))
+                int challengeIndex = RandManager.rand.Next(this.AllChallengeFinalComplete.Count);
+                if ((!this.AllChallengeFinalComplete[challengeIndex] && !this.ActiveChallengeIndices.Contains(challengeIndex)))
                 {
-                    this.ActiveChallengeIndices.Add(item);
+                    this.ActiveChallengeIndices.Add(challengeIndex);
                     // Rebuilds the shown text from the template each time, replacing every capital
                     // X with the challenge's current target number. A description with a target of
                     // 500 and one X gains "500" in place of that letter; a description with no X
                     // is copied unchanged.
-                    this.AllChallengeDescriptionsActive[item] = "";
-                    string str = this.AllChallengeDescriptions[item];
+                    this.AllChallengeDescriptionsActive[challengeIndex] = "";
+                    string str = this.AllChallengeDescriptions[challengeIndex];
                     for (int i = 0; i < str.Length; i++)
                     {
                         char ch = str[i];
                         if (ch != 'X')
                         {
-                            this.AllChallengeDescriptionsActive[item] = this.AllChallengeDescriptionsActive[item] + ch;
+                            this.AllChallengeDescriptionsActive[challengeIndex] = this.AllChallengeDescriptionsActive[challengeIndex] + ch;
                         }
                         else
                         {
                             // This reads the current target index, so the shown number is the next
                             // level still to be met.
-                            this.AllChallengeDescriptionsActive[item] = this.AllChallengeDescriptionsActive[item] + this.AllChallengeTargets[item][this.AllChallengeCurrentTarget[item]];
+                            this.AllChallengeDescriptionsActive[challengeIndex] = this.AllChallengeDescriptionsActive[challengeIndex] + this.AllChallengeTargets[challengeIndex][this.AllChallengeCurrentTarget[challengeIndex]];
                         }
                     }
                 }
@@ -532,31 +532,31 @@ namespace Rainbow
             if (this.AllCompletedChallengesDescriptionsForSaveData.Count > (pageNumber * 3))
             {
                 Vector2 position = new Vector2(320f, 205f);
-                List<string> list = new List<string>(this.AllCompletedChallengesDescriptionsForSaveData);
-                list.Reverse();
-                List<string> list2 = new List<string>(this.AllCompletedChallengeDatesForSaveData);
-                list2.Reverse();
-                List<int> list3 = new List<int>(this.AllCompletedChallengeStarLevelsForSaveData);
-                list3.Reverse();
+                List<string> descriptions = new List<string>(this.AllCompletedChallengesDescriptionsForSaveData);
+                descriptions.Reverse();
+                List<string> dates = new List<string>(this.AllCompletedChallengeDatesForSaveData);
+                dates.Reverse();
+                List<int> starLevels = new List<int>(this.AllCompletedChallengeStarLevelsForSaveData);
+                starLevels.Reverse();
                 if (this.AllCompletedChallengesDescriptionsForSaveData.Count > (pageNumber * 3))
                 {
-                    Core.spriteBatch.DrawUIString(Core.font25, list[pageNumber * 3], position, Color.Black);
-                    Core.spriteBatch.DrawUIString(Core.font, list2[pageNumber * 3], new Vector2(position.X + 130f, position.Y + 33f), Color.Black);
-                    this.DrawStarLevelAtPos(list3[pageNumber * 3], position);
+                    Core.spriteBatch.DrawUIString(Core.font25, descriptions[pageNumber * 3], position, Color.Black);
+                    Core.spriteBatch.DrawUIString(Core.font, dates[pageNumber * 3], new Vector2(position.X + 130f, position.Y + 33f), Color.Black);
+                    this.DrawStarLevelAtPos(starLevels[pageNumber * 3], position);
                     position.Y += 90f;
                 }
                 if (this.AllCompletedChallengesDescriptionsForSaveData.Count > ((pageNumber * 3) + 1))
                 {
-                    Core.spriteBatch.DrawUIString(Core.font25, list[(pageNumber * 3) + 1], position, Color.Black);
-                    Core.spriteBatch.DrawUIString(Core.font, list2[(pageNumber * 3) + 1], new Vector2(position.X + 130f, position.Y + 33f), Color.Black);
-                    this.DrawStarLevelAtPos(list3[(pageNumber * 3) + 1], position);
+                    Core.spriteBatch.DrawUIString(Core.font25, descriptions[(pageNumber * 3) + 1], position, Color.Black);
+                    Core.spriteBatch.DrawUIString(Core.font, dates[(pageNumber * 3) + 1], new Vector2(position.X + 130f, position.Y + 33f), Color.Black);
+                    this.DrawStarLevelAtPos(starLevels[(pageNumber * 3) + 1], position);
                     position.Y += 90f;
                 }
                 if (this.AllCompletedChallengesDescriptionsForSaveData.Count > ((pageNumber * 3) + 2))
                 {
-                    Core.spriteBatch.DrawUIString(Core.font25, list[(pageNumber * 3) + 2], position, Color.Black);
-                    Core.spriteBatch.DrawUIString(Core.font, list2[(pageNumber * 3) + 2], new Vector2(position.X + 130f, position.Y + 33f), Color.Black);
-                    this.DrawStarLevelAtPos(list3[(pageNumber * 3) + 2], position);
+                    Core.spriteBatch.DrawUIString(Core.font25, descriptions[(pageNumber * 3) + 2], position, Color.Black);
+                    Core.spriteBatch.DrawUIString(Core.font, dates[(pageNumber * 3) + 2], new Vector2(position.X + 130f, position.Y + 33f), Color.Black);
+                    this.DrawStarLevelAtPos(starLevels[(pageNumber * 3) + 2], position);
                 }
             }
         }
@@ -569,22 +569,22 @@ namespace Rainbow
         {
             if (starLevel == 0)
             {
-                Core.spriteBatch.Draw(this.ChallengeStarLevel1.Texture, new Rectangle(((int)pos.X) - 5, ((int)pos.Y) + 0x20, (int)this.ChallengeStarLevel1.Scale.X, (int)this.ChallengeStarLevel1.Scale.Y), this.ChallengeStarLevel1.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0f);
+                Core.spriteBatch.Draw(this.ChallengeStarLevel1.Texture, new Rectangle(((int)pos.X) - 5, ((int)pos.Y) + 32, (int)this.ChallengeStarLevel1.Scale.X, (int)this.ChallengeStarLevel1.Scale.Y), this.ChallengeStarLevel1.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0f);
             }
             else if (starLevel == 1)
             {
-                Core.spriteBatch.Draw(this.ChallengeStarLevel2.Texture, new Rectangle(((int)pos.X) - 5, ((int)pos.Y) + 0x20, (int)this.ChallengeStarLevel2.Scale.X, (int)this.ChallengeStarLevel2.Scale.Y), this.ChallengeStarLevel2.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0f);
+                Core.spriteBatch.Draw(this.ChallengeStarLevel2.Texture, new Rectangle(((int)pos.X) - 5, ((int)pos.Y) + 32, (int)this.ChallengeStarLevel2.Scale.X, (int)this.ChallengeStarLevel2.Scale.Y), this.ChallengeStarLevel2.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0f);
             }
             else if (starLevel == 2)
             {
-                Core.spriteBatch.Draw(this.ChallengeStarLevel3.Texture, new Rectangle(((int)pos.X) - 5, ((int)pos.Y) + 0x20, (int)this.ChallengeStarLevel3.Scale.X, (int)this.ChallengeStarLevel3.Scale.Y), this.ChallengeStarLevel3.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0f);
+                Core.spriteBatch.Draw(this.ChallengeStarLevel3.Texture, new Rectangle(((int)pos.X) - 5, ((int)pos.Y) + 32, (int)this.ChallengeStarLevel3.Scale.X, (int)this.ChallengeStarLevel3.Scale.Y), this.ChallengeStarLevel3.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0f);
             }
         }
 
         public void DrawChallengeIntro()
         {
-            Core.spriteBatch.Draw(this.ChallengeBubble.Texture, new Rectangle(0xa5, 120, (int)this.ChallengeBubble.Scale.X, (int)this.ChallengeBubble.Scale.Y), this.ChallengeBubble.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 1f);
-            Core.spriteBatch.Draw(this.ChallengeBubbleText_Challenges.Texture, new Rectangle(0x1a9, 0x91, (int)this.ChallengeBubbleText_Challenges.Scale.X, (int)this.ChallengeBubbleText_Challenges.Scale.Y), this.ChallengeBubbleText_Challenges.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.99f);
+            Core.spriteBatch.Draw(this.ChallengeBubble.Texture, new Rectangle(165, 120, (int)this.ChallengeBubble.Scale.X, (int)this.ChallengeBubble.Scale.Y), this.ChallengeBubble.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 1f);
+            Core.spriteBatch.Draw(this.ChallengeBubbleText_Challenges.Texture, new Rectangle(425, 145, (int)this.ChallengeBubbleText_Challenges.Scale.X, (int)this.ChallengeBubbleText_Challenges.Scale.Y), this.ChallengeBubbleText_Challenges.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.99f);
             this.DrawCurrentChallenges();
         }
 
@@ -595,27 +595,27 @@ namespace Rainbow
         /// </summary>
         public void DrawChallengeToast()
         {
-            float num = 0.75f;
-            int num2 = 180;
-            int num3 = 605;
+            float toastScale = 0.75f;
+            int toastX = 180;
+            int toastY = 605;
             if (!this.ToastTimers[0].IsDone && (this.ToastTimers[0].Remaining != this.ToastTimers[0].Duration))
             {
-                Core.spriteBatch.Draw(this.ChallengeToast1.Texture, new Rectangle(num2, num3, (int)(this.ChallengeToast1.Scale.X * num), (int)(this.ChallengeToast1.Scale.Y * num)), this.ChallengeToast1.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 1f);
+                Core.spriteBatch.Draw(this.ChallengeToast1.Texture, new Rectangle(toastX, toastY, (int)(this.ChallengeToast1.Scale.X * toastScale), (int)(this.ChallengeToast1.Scale.Y * toastScale)), this.ChallengeToast1.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 1f);
             }
             else if (!this.ToastTimers[1].IsDone && (this.ToastTimers[1].Remaining != this.ToastTimers[1].Duration))
             {
-                Core.spriteBatch.Draw(this.ChallengeToast2.Texture, new Rectangle(num2, num3, (int)(this.ChallengeToast2.Scale.X * num), (int)(this.ChallengeToast2.Scale.Y * num)), this.ChallengeToast2.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 1f);
+                Core.spriteBatch.Draw(this.ChallengeToast2.Texture, new Rectangle(toastX, toastY, (int)(this.ChallengeToast2.Scale.X * toastScale), (int)(this.ChallengeToast2.Scale.Y * toastScale)), this.ChallengeToast2.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 1f);
             }
             else if (!this.ToastTimers[2].IsDone && (this.ToastTimers[2].Remaining != this.ToastTimers[2].Duration))
             {
-                Core.spriteBatch.Draw(this.ChallengeToast3.Texture, new Rectangle(num2, num3, (int)(this.ChallengeToast3.Scale.X * num), (int)(this.ChallengeToast3.Scale.Y * num)), this.ChallengeToast3.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 1f);
+                Core.spriteBatch.Draw(this.ChallengeToast3.Texture, new Rectangle(toastX, toastY, (int)(this.ChallengeToast3.Scale.X * toastScale), (int)(this.ChallengeToast3.Scale.Y * toastScale)), this.ChallengeToast3.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 1f);
             }
         }
 
         public void DrawChallengeResults()
         {
-            Core.spriteBatch.Draw(this.ChallengeBubble.Texture, new Rectangle(0xa5, 120, (int)this.ChallengeBubble.Scale.X, (int)this.ChallengeBubble.Scale.Y), this.ChallengeBubble.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 1f);
-            Core.spriteBatch.Draw(this.ChallengeBubbleText_Challenges.Texture, new Rectangle(0x1a9, 0x91, (int)this.ChallengeBubbleText_Challenges.Scale.X, (int)this.ChallengeBubbleText_Challenges.Scale.Y), this.ChallengeBubbleText_Challenges.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.99f);
+            Core.spriteBatch.Draw(this.ChallengeBubble.Texture, new Rectangle(165, 120, (int)this.ChallengeBubble.Scale.X, (int)this.ChallengeBubble.Scale.Y), this.ChallengeBubble.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 1f);
+            Core.spriteBatch.Draw(this.ChallengeBubbleText_Challenges.Texture, new Rectangle(425, 145, (int)this.ChallengeBubbleText_Challenges.Scale.X, (int)this.ChallengeBubbleText_Challenges.Scale.Y), this.ChallengeBubbleText_Challenges.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.99f);
             this.DrawCurrentChallenges();
         }
 
@@ -639,46 +639,46 @@ namespace Rainbow
                 {
                     Core.spriteBatch.Draw(this.ChallengeStarLevel3.Texture, new Rectangle(((int)position.X) + 680, ((int)position.Y) + 5, (int)this.ChallengeStarLevel3.Scale.X, (int)this.ChallengeStarLevel3.Scale.Y), this.ChallengeStarLevel3.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0f);
                 }
-                int num2 = this.ActiveChallengeComplete[i] ? this.AllChallengeTargets[i][this.AllChallengeCurrentTarget[i] - 1] : this.AllChallengeTargets[i][this.AllChallengeCurrentTarget[i]];
+                int target = this.ActiveChallengeComplete[i] ? this.AllChallengeTargets[i][this.AllChallengeCurrentTarget[i] - 1] : this.AllChallengeTargets[i][this.AllChallengeCurrentTarget[i]];
                 // On the main menu the bar and count are full for a completed challenge or empty, with
                 // no partial fill.
-                float num4 = this.ActiveChallengeComplete[i] ? 1f : 0f;
-                Core.spriteBatch.Draw(this.ChallengeFillBarBackground.Texture, new Rectangle(((int)position.X) - 20, ((int)position.Y) + 0x2e, 0x280, 0x19), this.ChallengeFillBarBackground.Region, Color.Black, 0f, Vector2.Zero, SpriteEffects.None, 0.02f);
-                Core.spriteBatch.Draw(this.ChallengeFillBarEmptyMiddle.Texture, new Rectangle((((int)position.X) + 3) - 20, ((int)position.Y) + 0x31, 0x27a, 0x13), this.ChallengeFillBarEmptyMiddle.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.01f);
-                Core.spriteBatch.Draw(this.ChallengeFillBar.Texture, new Rectangle(((int)position.X) - 20, ((int)position.Y) + 0x2e, (int)(640f * num4), 0x19), this.ChallengeFillBar.Region, Color.Black, 0f, Vector2.Zero, SpriteEffects.None, 0f);
-                string text = (this.ActiveChallengeComplete[i] ? num2 : this.AllChallengeCurrentProgressForDisplay[i]).ToString() + "/" + num2.ToString();
-                Vector2 vector2 = Core.font.MeasureString(text);
-                Vector2 new_pos = new Vector2((position.X + 770f) - vector2.X, position.Y + 33f);
+                float fillMultiplier = this.ActiveChallengeComplete[i] ? 1f : 0f;
+                Core.spriteBatch.Draw(this.ChallengeFillBarBackground.Texture, new Rectangle(((int)position.X) - 20, ((int)position.Y) + 46, 640, 25), this.ChallengeFillBarBackground.Region, Color.Black, 0f, Vector2.Zero, SpriteEffects.None, 0.02f);
+                Core.spriteBatch.Draw(this.ChallengeFillBarEmptyMiddle.Texture, new Rectangle((((int)position.X) + 3) - 20, ((int)position.Y) + 49, 634, 19), this.ChallengeFillBarEmptyMiddle.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.01f);
+                Core.spriteBatch.Draw(this.ChallengeFillBar.Texture, new Rectangle(((int)position.X) - 20, ((int)position.Y) + 46, (int)(640f * fillMultiplier), 25), this.ChallengeFillBar.Region, Color.Black, 0f, Vector2.Zero, SpriteEffects.None, 0f);
+                string text = (this.ActiveChallengeComplete[i] ? target : this.AllChallengeCurrentProgressForDisplay[i]).ToString() + "/" + target.ToString();
+                Vector2 textSize = Core.font.MeasureString(text);
+                Vector2 new_pos = new Vector2((position.X + 770f) - textSize.X, position.Y + 33f);
                 Core.spriteBatch.DrawUIString(Core.font, text, new_pos, Color.Black);
                 if (this.ActiveChallengeComplete[i])
                 {
-                    Core.spriteBatch.Draw(this.ChallengeCheckMark.Texture, new Rectangle(((int)position.X) - 0x75, ((int)position.Y) - 2, (int)this.ChallengeCheckMark.Scale.X, (int)this.ChallengeCheckMark.Scale.Y), this.ChallengeCheckMark.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0f);
+                    Core.spriteBatch.Draw(this.ChallengeCheckMark.Texture, new Rectangle(((int)position.X) - 117, ((int)position.Y) - 2, (int)this.ChallengeCheckMark.Scale.X, (int)this.ChallengeCheckMark.Scale.Y), this.ChallengeCheckMark.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0f);
                 }
                 position.Y += 90f;
             }
             int x = (int)(position.X - 110f);
-            int num6 = 0xd7;
+            int numberY = 215;
             for (int j = 0; j < this.ActiveChallengeIndices.Count; j++)
             {
                 if (j == 0)
                 {
-                    Core.spriteBatch.Draw(this.ChallengeNumber1.Texture, new Rectangle(x, num6, (int)this.ChallengeNumber1.Scale.X, (int)this.ChallengeNumber1.Scale.Y), this.ChallengeNumber1.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.01f);
+                    Core.spriteBatch.Draw(this.ChallengeNumber1.Texture, new Rectangle(x, numberY, (int)this.ChallengeNumber1.Scale.X, (int)this.ChallengeNumber1.Scale.Y), this.ChallengeNumber1.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.01f);
                 }
                 else if (j == 1)
                 {
-                    Core.spriteBatch.Draw(this.ChallengeNumber2.Texture, new Rectangle(x, num6 + 90, (int)this.ChallengeNumber2.Scale.X, (int)this.ChallengeNumber2.Scale.Y), this.ChallengeNumber2.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.01f);
+                    Core.spriteBatch.Draw(this.ChallengeNumber2.Texture, new Rectangle(x, numberY + 90, (int)this.ChallengeNumber2.Scale.X, (int)this.ChallengeNumber2.Scale.Y), this.ChallengeNumber2.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.01f);
                 }
                 else if (j == 2)
                 {
-                    Core.spriteBatch.Draw(this.ChallengeNumber3.Texture, new Rectangle(x, num6 + 180, (int)this.ChallengeNumber3.Scale.X, (int)this.ChallengeNumber3.Scale.Y), this.ChallengeNumber3.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.01f);
+                    Core.spriteBatch.Draw(this.ChallengeNumber3.Texture, new Rectangle(x, numberY + 180, (int)this.ChallengeNumber3.Scale.X, (int)this.ChallengeNumber3.Scale.Y), this.ChallengeNumber3.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.01f);
                 }
             }
         }
 
         public void DrawCurrentChallengesForPauseMenu()
         {
-            Core.spriteBatch.Draw(this.ChallengeBubble.Texture, new Rectangle(0xa5, 120, (int)this.ChallengeBubble.Scale.X, (int)this.ChallengeBubble.Scale.Y), this.ChallengeBubble.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 1f);
-            Core.spriteBatch.Draw(this.ChallengeBubbleText_Challenges.Texture, new Rectangle(0x1a9, 0x91, (int)this.ChallengeBubbleText_Challenges.Scale.X, (int)this.ChallengeBubbleText_Challenges.Scale.Y), this.ChallengeBubbleText_Challenges.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.99f);
+            Core.spriteBatch.Draw(this.ChallengeBubble.Texture, new Rectangle(165, 120, (int)this.ChallengeBubble.Scale.X, (int)this.ChallengeBubble.Scale.Y), this.ChallengeBubble.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 1f);
+            Core.spriteBatch.Draw(this.ChallengeBubbleText_Challenges.Texture, new Rectangle(425, 145, (int)this.ChallengeBubbleText_Challenges.Scale.X, (int)this.ChallengeBubbleText_Challenges.Scale.Y), this.ChallengeBubbleText_Challenges.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.99f);
             Vector2 position = new Vector2(320f, 205f);
             foreach (int i in this.ActiveChallengeIndices)
             {
@@ -695,40 +695,40 @@ namespace Rainbow
                 {
                     Core.spriteBatch.Draw(this.ChallengeStarLevel3.Texture, new Rectangle(((int)position.X) + 680, ((int)position.Y) + 5, (int)this.ChallengeStarLevel3.Scale.X, (int)this.ChallengeStarLevel3.Scale.Y), this.ChallengeStarLevel3.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0f);
                 }
-                int num2 = this.ActiveChallengeComplete[i] ? this.AllChallengeTargets[i][this.AllChallengeCurrentTarget[i] - 1] : this.AllChallengeTargets[i][this.AllChallengeCurrentTarget[i]];
+                int target = this.ActiveChallengeComplete[i] ? this.AllChallengeTargets[i][this.AllChallengeCurrentTarget[i] - 1] : this.AllChallengeTargets[i][this.AllChallengeCurrentTarget[i]];
                 // The pause menu shows the larger of the best value this round and the current
                 // count, truncated to whole units. Best 12.7 against current 5 gives 12, so
                 // against a target of 48 the bar is 0.25 full, 160 pixels.
-                float f = (this.AllChallengesMaxProgressThisRound[i] > this.AllChallengeCurrentProgress[i]) ? ((int)this.AllChallengesMaxProgressThisRound[i]) : ((int)this.AllChallengeCurrentProgress[i]);
-                float num4 = this.ActiveChallengeComplete[i] ? 1f : (f / ((float)num2));
-                Core.spriteBatch.Draw(this.ChallengeFillBarBackground.Texture, new Rectangle(((int)position.X) - 20, ((int)position.Y) + 0x2e, 0x280, 0x19), this.ChallengeFillBarBackground.Region, Color.Black, 0f, Vector2.Zero, SpriteEffects.None, 0.02f);
-                Core.spriteBatch.Draw(this.ChallengeFillBarEmptyMiddle.Texture, new Rectangle((((int)position.X) + 3) - 20, ((int)position.Y) + 0x31, 0x27a, 0x13), this.ChallengeFillBarEmptyMiddle.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.01f);
-                Core.spriteBatch.Draw(this.ChallengeFillBar.Texture, new Rectangle(((int)position.X) - 20, ((int)position.Y) + 0x2e, (int)(640f * num4), 0x19), this.ChallengeFillBar.Region, Color.Black, 0f, Vector2.Zero, SpriteEffects.None, 0f);
-                string text = (this.ActiveChallengeComplete[i] ? num2 : (int)f).ToString() + "/" + num2.ToString();
-                Vector2 vector2 = Core.font.MeasureString(text);
-                Vector2 new_pos = new Vector2((position.X + 770f) - vector2.X, position.Y + 33f);
+                float progress = (this.AllChallengesMaxProgressThisRound[i] > this.AllChallengeCurrentProgress[i]) ? ((int)this.AllChallengesMaxProgressThisRound[i]) : ((int)this.AllChallengeCurrentProgress[i]);
+                float fillMultiplier = this.ActiveChallengeComplete[i] ? 1f : (progress / target);
+                Core.spriteBatch.Draw(this.ChallengeFillBarBackground.Texture, new Rectangle(((int)position.X) - 20, ((int)position.Y) + 46, 640, 25), this.ChallengeFillBarBackground.Region, Color.Black, 0f, Vector2.Zero, SpriteEffects.None, 0.02f);
+                Core.spriteBatch.Draw(this.ChallengeFillBarEmptyMiddle.Texture, new Rectangle((((int)position.X) + 3) - 20, ((int)position.Y) + 49, 634, 19), this.ChallengeFillBarEmptyMiddle.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.01f);
+                Core.spriteBatch.Draw(this.ChallengeFillBar.Texture, new Rectangle(((int)position.X) - 20, ((int)position.Y) + 46, (int)(640f * fillMultiplier), 25), this.ChallengeFillBar.Region, Color.Black, 0f, Vector2.Zero, SpriteEffects.None, 0f);
+                string text = (this.ActiveChallengeComplete[i] ? target : (int)progress).ToString() + "/" + target.ToString();
+                Vector2 textSize = Core.font.MeasureString(text);
+                Vector2 new_pos = new Vector2((position.X + 770f) - textSize.X, position.Y + 33f);
                 Core.spriteBatch.DrawUIString(Core.font, text, new_pos, Color.Black);
                 if (this.ActiveChallengeComplete[i])
                 {
-                    Core.spriteBatch.Draw(this.ChallengeCheckMark.Texture, new Rectangle(((int)position.X) - 0x75, ((int)position.Y) - 2, (int)this.ChallengeCheckMark.Scale.X, (int)this.ChallengeCheckMark.Scale.Y), this.ChallengeCheckMark.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0f);
+                    Core.spriteBatch.Draw(this.ChallengeCheckMark.Texture, new Rectangle(((int)position.X) - 117, ((int)position.Y) - 2, (int)this.ChallengeCheckMark.Scale.X, (int)this.ChallengeCheckMark.Scale.Y), this.ChallengeCheckMark.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0f);
                 }
                 position.Y += 90f;
             }
             int x = (int)(position.X - 110f);
-            int num7 = 0xd7;
+            int numberY = 215;
             for (int j = 0; j < this.ActiveChallengeIndices.Count; j++)
             {
                 if (j == 0)
                 {
-                    Core.spriteBatch.Draw(this.ChallengeNumber1.Texture, new Rectangle(x, num7, (int)this.ChallengeNumber1.Scale.X, (int)this.ChallengeNumber1.Scale.Y), this.ChallengeNumber1.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.01f);
+                    Core.spriteBatch.Draw(this.ChallengeNumber1.Texture, new Rectangle(x, numberY, (int)this.ChallengeNumber1.Scale.X, (int)this.ChallengeNumber1.Scale.Y), this.ChallengeNumber1.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.01f);
                 }
                 else if (j == 1)
                 {
-                    Core.spriteBatch.Draw(this.ChallengeNumber2.Texture, new Rectangle(x, num7 + 90, (int)this.ChallengeNumber2.Scale.X, (int)this.ChallengeNumber2.Scale.Y), this.ChallengeNumber2.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.01f);
+                    Core.spriteBatch.Draw(this.ChallengeNumber2.Texture, new Rectangle(x, numberY + 90, (int)this.ChallengeNumber2.Scale.X, (int)this.ChallengeNumber2.Scale.Y), this.ChallengeNumber2.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.01f);
                 }
                 else if (j == 2)
                 {
-                    Core.spriteBatch.Draw(this.ChallengeNumber3.Texture, new Rectangle(x, num7 + 180, (int)this.ChallengeNumber3.Scale.X, (int)this.ChallengeNumber3.Scale.Y), this.ChallengeNumber3.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.01f);
+                    Core.spriteBatch.Draw(this.ChallengeNumber3.Texture, new Rectangle(x, numberY + 180, (int)this.ChallengeNumber3.Scale.X, (int)this.ChallengeNumber3.Scale.Y), this.ChallengeNumber3.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.01f);
                 }
             }
         }
@@ -751,39 +751,39 @@ namespace Rainbow
                 {
                     Core.spriteBatch.Draw(this.ChallengeStarLevel3.Texture, new Rectangle(((int)position.X) + 680, ((int)position.Y) + 5, (int)this.ChallengeStarLevel3.Scale.X, (int)this.ChallengeStarLevel3.Scale.Y), this.ChallengeStarLevel3.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0f);
                 }
-                int num2 = this.ActiveChallengeComplete[i] ? this.AllChallengeTargets[i][this.AllChallengeCurrentTarget[i] - 1] : this.AllChallengeTargets[i][this.AllChallengeCurrentTarget[i]];
-                Core.spriteBatch.Draw(this.ChallengeFillBarBackground.Texture, new Rectangle(((int)position.X) - 20, ((int)position.Y) + 0x2e, 0x280, 0x19), this.ChallengeFillBarBackground.Region, Color.Black, 0f, Vector2.Zero, SpriteEffects.None, 0.02f);
-                Core.spriteBatch.Draw(this.ChallengeFillBarEmptyMiddle.Texture, new Rectangle((((int)position.X) + 3) - 20, ((int)position.Y) + 0x31, 0x27a, 0x13), this.ChallengeFillBarEmptyMiddle.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.01f);
+                int target = this.ActiveChallengeComplete[i] ? this.AllChallengeTargets[i][this.AllChallengeCurrentTarget[i] - 1] : this.AllChallengeTargets[i][this.AllChallengeCurrentTarget[i]];
+                Core.spriteBatch.Draw(this.ChallengeFillBarBackground.Texture, new Rectangle(((int)position.X) - 20, ((int)position.Y) + 46, 640, 25), this.ChallengeFillBarBackground.Region, Color.Black, 0f, Vector2.Zero, SpriteEffects.None, 0.02f);
+                Core.spriteBatch.Draw(this.ChallengeFillBarEmptyMiddle.Texture, new Rectangle((((int)position.X) + 3) - 20, ((int)position.Y) + 49, 634, 19), this.ChallengeFillBarEmptyMiddle.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.01f);
                 // Width comes from the multiplier set by UpdateResults or UpdateResultsOutro, out
                 // of 640 pixels.
-                Core.spriteBatch.Draw(this.ChallengeFillBar.Texture, new Rectangle(((int)position.X) - 20, ((int)position.Y) + 0x2e, (int)(640f * this.ActiveChallengeFillBarWidthMultipliers[i]), 0x19), this.ChallengeFillBar.Region, Color.Black, 0f, Vector2.Zero, SpriteEffects.None, 0f);
-                string text = this.AllChallengeCurrentProgressForDisplay[i].ToString() + "/" + num2.ToString();
-                Vector2 vector2 = Core.font.MeasureString(text);
-                Vector2 new_pos = new Vector2((position.X + 770f) - vector2.X, position.Y + 33f);
+                Core.spriteBatch.Draw(this.ChallengeFillBar.Texture, new Rectangle(((int)position.X) - 20, ((int)position.Y) + 46, (int)(640f * this.ActiveChallengeFillBarWidthMultipliers[i]), 25), this.ChallengeFillBar.Region, Color.Black, 0f, Vector2.Zero, SpriteEffects.None, 0f);
+                string text = this.AllChallengeCurrentProgressForDisplay[i].ToString() + "/" + target.ToString();
+                Vector2 textSize = Core.font.MeasureString(text);
+                Vector2 new_pos = new Vector2((position.X + 770f) - textSize.X, position.Y + 33f);
                 Core.spriteBatch.DrawUIString(Core.font, text, new_pos, Color.Black);
                 // A challenge completed this round gets its check mark only after the fill
                 // animation ends, so the mark appears when the bar is full.
                 if (this.ActiveChallengeComplete[i] && (!this.ActiveChallengeCompleteThisRound[i] || (this.ActiveChallengeCompleteThisRound[i] && this.FillBarTimer.IsDone)))
                 {
-                    Core.spriteBatch.Draw(this.ChallengeCheckMark.Texture, new Rectangle(((int)position.X) - 0x75, ((int)position.Y) - 2, (int)this.ChallengeCheckMark.Scale.X, (int)this.ChallengeCheckMark.Scale.Y), this.ChallengeCheckMark.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0f);
+                    Core.spriteBatch.Draw(this.ChallengeCheckMark.Texture, new Rectangle(((int)position.X) - 117, ((int)position.Y) - 2, (int)this.ChallengeCheckMark.Scale.X, (int)this.ChallengeCheckMark.Scale.Y), this.ChallengeCheckMark.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0f);
                 }
                 position.Y += 90f;
             }
             int x = (int)(position.X - 110f);
-            int num5 = 0xd7;
+            int numberY = 215;
             for (int j = 0; j < this.ActiveChallengeIndices.Count; j++)
             {
                 if (j == 0)
                 {
-                    Core.spriteBatch.Draw(this.ChallengeNumber1.Texture, new Rectangle(x, num5, (int)this.ChallengeNumber1.Scale.X, (int)this.ChallengeNumber1.Scale.Y), this.ChallengeNumber1.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.01f);
+                    Core.spriteBatch.Draw(this.ChallengeNumber1.Texture, new Rectangle(x, numberY, (int)this.ChallengeNumber1.Scale.X, (int)this.ChallengeNumber1.Scale.Y), this.ChallengeNumber1.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.01f);
                 }
                 else if (j == 1)
                 {
-                    Core.spriteBatch.Draw(this.ChallengeNumber2.Texture, new Rectangle(x, num5 + 90, (int)this.ChallengeNumber2.Scale.X, (int)this.ChallengeNumber2.Scale.Y), this.ChallengeNumber2.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.01f);
+                    Core.spriteBatch.Draw(this.ChallengeNumber2.Texture, new Rectangle(x, numberY + 90, (int)this.ChallengeNumber2.Scale.X, (int)this.ChallengeNumber2.Scale.Y), this.ChallengeNumber2.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.01f);
                 }
                 else if (j == 2)
                 {
-                    Core.spriteBatch.Draw(this.ChallengeNumber3.Texture, new Rectangle(x, num5 + 180, (int)this.ChallengeNumber3.Scale.X, (int)this.ChallengeNumber3.Scale.Y), this.ChallengeNumber3.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.01f);
+                    Core.spriteBatch.Draw(this.ChallengeNumber3.Texture, new Rectangle(x, numberY + 180, (int)this.ChallengeNumber3.Scale.X, (int)this.ChallengeNumber3.Scale.Y), this.ChallengeNumber3.Region, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.01f);
                 }
             }
         }
@@ -794,7 +794,7 @@ namespace Rainbow
         /// </summary>
         public object Clone()
         {
-            return base.MemberwiseClone();
+            return MemberwiseClone();
         }
 
         /// <summary>
@@ -807,95 +807,95 @@ namespace Rainbow
             ChallengeManager manager = new ChallengeManager();
             manager.AllChallengeDescriptions = new List<string>();
             manager.AllChallengeTargets = new List<List<int>>();
-            List<int> item = new List<int>(3);
-            item.Add(template.GetXTotalDistance.Level1Target);
-            item.Add(template.GetXTotalDistance.Level2Target);
-            item.Add(template.GetXTotalDistance.Level3Target);
-            manager.AllChallengeTargets.Add(item);
+            List<int> getXTotalDistanceTargets = new List<int>(3);
+            getXTotalDistanceTargets.Add(template.GetXTotalDistance.Level1Target);
+            getXTotalDistanceTargets.Add(template.GetXTotalDistance.Level2Target);
+            getXTotalDistanceTargets.Add(template.GetXTotalDistance.Level3Target);
+            manager.AllChallengeTargets.Add(getXTotalDistanceTargets);
             manager.AllChallengeDescriptions.Add(template.GetXTotalDistance.ChallengeDescription);
-            List<int> list2 = new List<int>(3);
-            list2.Add(template.EatXTotalPeople.Level1Target);
-            list2.Add(template.EatXTotalPeople.Level2Target);
-            list2.Add(template.EatXTotalPeople.Level3Target);
-            manager.AllChallengeTargets.Add(list2);
+            List<int> eatXTotalPeopleTargets = new List<int>(3);
+            eatXTotalPeopleTargets.Add(template.EatXTotalPeople.Level1Target);
+            eatXTotalPeopleTargets.Add(template.EatXTotalPeople.Level2Target);
+            eatXTotalPeopleTargets.Add(template.EatXTotalPeople.Level3Target);
+            manager.AllChallengeTargets.Add(eatXTotalPeopleTargets);
             manager.AllChallengeDescriptions.Add(template.EatXTotalPeople.ChallengeDescription);
-            List<int> list3 = new List<int>(3);
-            list3.Add(template.CloudTouchXTimes.Level1Target);
-            list3.Add(template.CloudTouchXTimes.Level2Target);
-            list3.Add(template.CloudTouchXTimes.Level3Target);
-            manager.AllChallengeTargets.Add(list3);
+            List<int> cloudTouchXTimesTargets = new List<int>(3);
+            cloudTouchXTimesTargets.Add(template.CloudTouchXTimes.Level1Target);
+            cloudTouchXTimesTargets.Add(template.CloudTouchXTimes.Level2Target);
+            cloudTouchXTimesTargets.Add(template.CloudTouchXTimes.Level3Target);
+            manager.AllChallengeTargets.Add(cloudTouchXTimesTargets);
             manager.AllChallengeDescriptions.Add(template.CloudTouchXTimes.ChallengeDescription);
-            List<int> list4 = new List<int>(3);
-            list4.Add(template.TravelXWithHighHealth.Level1Target);
-            list4.Add(template.TravelXWithHighHealth.Level2Target);
-            list4.Add(template.TravelXWithHighHealth.Level3Target);
-            manager.AllChallengeTargets.Add(list4);
+            List<int> travelXWithHighHealthTargets = new List<int>(3);
+            travelXWithHighHealthTargets.Add(template.TravelXWithHighHealth.Level1Target);
+            travelXWithHighHealthTargets.Add(template.TravelXWithHighHealth.Level2Target);
+            travelXWithHighHealthTargets.Add(template.TravelXWithHighHealth.Level3Target);
+            manager.AllChallengeTargets.Add(travelXWithHighHealthTargets);
             manager.AllChallengeDescriptions.Add(template.TravelXWithHighHealth.ChallengeDescription);
-            List<int> list5 = new List<int>(3);
-            list5.Add(template.TravelXWithLowHealth.Level1Target);
-            list5.Add(template.TravelXWithLowHealth.Level2Target);
-            list5.Add(template.TravelXWithLowHealth.Level3Target);
-            manager.AllChallengeTargets.Add(list5);
+            List<int> travelXWithLowHealthTargets = new List<int>(3);
+            travelXWithLowHealthTargets.Add(template.TravelXWithLowHealth.Level1Target);
+            travelXWithLowHealthTargets.Add(template.TravelXWithLowHealth.Level2Target);
+            travelXWithLowHealthTargets.Add(template.TravelXWithLowHealth.Level3Target);
+            manager.AllChallengeTargets.Add(travelXWithLowHealthTargets);
             manager.AllChallengeDescriptions.Add(template.TravelXWithLowHealth.ChallengeDescription);
-            List<int> list6 = new List<int>(3);
-            list6.Add(template.EatXPeopleUsingOil.Level1Target);
-            list6.Add(template.EatXPeopleUsingOil.Level2Target);
-            list6.Add(template.EatXPeopleUsingOil.Level3Target);
-            manager.AllChallengeTargets.Add(list6);
+            List<int> eatXPeopleUsingOilTargets = new List<int>(3);
+            eatXPeopleUsingOilTargets.Add(template.EatXPeopleUsingOil.Level1Target);
+            eatXPeopleUsingOilTargets.Add(template.EatXPeopleUsingOil.Level2Target);
+            eatXPeopleUsingOilTargets.Add(template.EatXPeopleUsingOil.Level3Target);
+            manager.AllChallengeTargets.Add(eatXPeopleUsingOilTargets);
             manager.AllChallengeDescriptions.Add(template.EatXPeopleUsingOil.ChallengeDescription);
-            List<int> list7 = new List<int>(3);
-            list7.Add(template.EatXPeopleUsingTornado.Level1Target);
-            list7.Add(template.EatXPeopleUsingTornado.Level2Target);
-            list7.Add(template.EatXPeopleUsingTornado.Level3Target);
-            manager.AllChallengeTargets.Add(list7);
+            List<int> eatXPeopleUsingTornadoTargets = new List<int>(3);
+            eatXPeopleUsingTornadoTargets.Add(template.EatXPeopleUsingTornado.Level1Target);
+            eatXPeopleUsingTornadoTargets.Add(template.EatXPeopleUsingTornado.Level2Target);
+            eatXPeopleUsingTornadoTargets.Add(template.EatXPeopleUsingTornado.Level3Target);
+            manager.AllChallengeTargets.Add(eatXPeopleUsingTornadoTargets);
             manager.AllChallengeDescriptions.Add(template.EatXPeopleUsingTornado.ChallengeDescription);
-            List<int> list8 = new List<int>(3);
-            list8.Add(template.SmashXPowerUps.Level1Target);
-            list8.Add(template.SmashXPowerUps.Level2Target);
-            list8.Add(template.SmashXPowerUps.Level3Target);
-            manager.AllChallengeTargets.Add(list8);
+            List<int> smashXPowerUpsTargets = new List<int>(3);
+            smashXPowerUpsTargets.Add(template.SmashXPowerUps.Level1Target);
+            smashXPowerUpsTargets.Add(template.SmashXPowerUps.Level2Target);
+            smashXPowerUpsTargets.Add(template.SmashXPowerUps.Level3Target);
+            manager.AllChallengeTargets.Add(smashXPowerUpsTargets);
             manager.AllChallengeDescriptions.Add(template.SmashXPowerUps.ChallengeDescription);
-            List<int> list9 = new List<int>(3);
-            list9.Add(template.ReachXWithoutPowerUps.Level1Target);
-            list9.Add(template.ReachXWithoutPowerUps.Level2Target);
-            list9.Add(template.ReachXWithoutPowerUps.Level3Target);
-            manager.AllChallengeTargets.Add(list9);
+            List<int> reachXWithoutPowerUpsTargets = new List<int>(3);
+            reachXWithoutPowerUpsTargets.Add(template.ReachXWithoutPowerUps.Level1Target);
+            reachXWithoutPowerUpsTargets.Add(template.ReachXWithoutPowerUps.Level2Target);
+            reachXWithoutPowerUpsTargets.Add(template.ReachXWithoutPowerUps.Level3Target);
+            manager.AllChallengeTargets.Add(reachXWithoutPowerUpsTargets);
             manager.AllChallengeDescriptions.Add(template.ReachXWithoutPowerUps.ChallengeDescription);
-            List<int> list10 = new List<int>(3);
-            list10.Add(template.AngelsEatXPeople.Level1Target);
-            list10.Add(template.AngelsEatXPeople.Level2Target);
-            list10.Add(template.AngelsEatXPeople.Level3Target);
-            manager.AllChallengeTargets.Add(list10);
+            List<int> angelsEatXPeopleTargets = new List<int>(3);
+            angelsEatXPeopleTargets.Add(template.AngelsEatXPeople.Level1Target);
+            angelsEatXPeopleTargets.Add(template.AngelsEatXPeople.Level2Target);
+            angelsEatXPeopleTargets.Add(template.AngelsEatXPeople.Level3Target);
+            manager.AllChallengeTargets.Add(angelsEatXPeopleTargets);
             manager.AllChallengeDescriptions.Add(template.AngelsEatXPeople.ChallengeDescription);
-            List<int> list11 = new List<int>(3);
-            list11.Add(template.TravelXWith3Angels.Level1Target);
-            list11.Add(template.TravelXWith3Angels.Level2Target);
-            list11.Add(template.TravelXWith3Angels.Level3Target);
-            manager.AllChallengeTargets.Add(list11);
+            List<int> travelXWith3AngelsTargets = new List<int>(3);
+            travelXWith3AngelsTargets.Add(template.TravelXWith3Angels.Level1Target);
+            travelXWith3AngelsTargets.Add(template.TravelXWith3Angels.Level2Target);
+            travelXWith3AngelsTargets.Add(template.TravelXWith3Angels.Level3Target);
+            manager.AllChallengeTargets.Add(travelXWith3AngelsTargets);
             manager.AllChallengeDescriptions.Add(template.TravelXWith3Angels.ChallengeDescription);
-            List<int> list12 = new List<int>(3);
-            list12.Add(template.MaxAirtimeOfX.Level1Target);
-            list12.Add(template.MaxAirtimeOfX.Level2Target);
-            list12.Add(template.MaxAirtimeOfX.Level3Target);
-            manager.AllChallengeTargets.Add(list12);
+            List<int> maxAirtimeOfXTargets = new List<int>(3);
+            maxAirtimeOfXTargets.Add(template.MaxAirtimeOfX.Level1Target);
+            maxAirtimeOfXTargets.Add(template.MaxAirtimeOfX.Level2Target);
+            maxAirtimeOfXTargets.Add(template.MaxAirtimeOfX.Level3Target);
+            manager.AllChallengeTargets.Add(maxAirtimeOfXTargets);
             manager.AllChallengeDescriptions.Add(template.MaxAirtimeOfX.ChallengeDescription);
-            List<int> list13 = new List<int>(3);
-            list13.Add(template.GetXCloudTouchesInARow.Level1Target);
-            list13.Add(template.GetXCloudTouchesInARow.Level2Target);
-            list13.Add(template.GetXCloudTouchesInARow.Level3Target);
-            manager.AllChallengeTargets.Add(list13);
+            List<int> getXCloudTouchesInARowTargets = new List<int>(3);
+            getXCloudTouchesInARowTargets.Add(template.GetXCloudTouchesInARow.Level1Target);
+            getXCloudTouchesInARowTargets.Add(template.GetXCloudTouchesInARow.Level2Target);
+            getXCloudTouchesInARowTargets.Add(template.GetXCloudTouchesInARow.Level3Target);
+            manager.AllChallengeTargets.Add(getXCloudTouchesInARowTargets);
             manager.AllChallengeDescriptions.Add(template.GetXCloudTouchesInARow.ChallengeDescription);
-            List<int> list14 = new List<int>(3);
-            list14.Add(template.ReachXWithoutCloudTouches.Level1Target);
-            list14.Add(template.ReachXWithoutCloudTouches.Level2Target);
-            list14.Add(template.ReachXWithoutCloudTouches.Level3Target);
-            manager.AllChallengeTargets.Add(list14);
+            List<int> reachXWithoutCloudTouchesTargets = new List<int>(3);
+            reachXWithoutCloudTouchesTargets.Add(template.ReachXWithoutCloudTouches.Level1Target);
+            reachXWithoutCloudTouchesTargets.Add(template.ReachXWithoutCloudTouches.Level2Target);
+            reachXWithoutCloudTouchesTargets.Add(template.ReachXWithoutCloudTouches.Level3Target);
+            manager.AllChallengeTargets.Add(reachXWithoutCloudTouchesTargets);
             manager.AllChallengeDescriptions.Add(template.ReachXWithoutCloudTouches.ChallengeDescription);
-            List<int> list15 = new List<int>(3);
-            list15.Add(template.ReachXWithoutGroundSmashing.Level1Target);
-            list15.Add(template.ReachXWithoutGroundSmashing.Level2Target);
-            list15.Add(template.ReachXWithoutGroundSmashing.Level3Target);
-            manager.AllChallengeTargets.Add(list15);
+            List<int> reachXWithoutGroundSmashingTargets = new List<int>(3);
+            reachXWithoutGroundSmashingTargets.Add(template.ReachXWithoutGroundSmashing.Level1Target);
+            reachXWithoutGroundSmashingTargets.Add(template.ReachXWithoutGroundSmashing.Level2Target);
+            reachXWithoutGroundSmashingTargets.Add(template.ReachXWithoutGroundSmashing.Level3Target);
+            manager.AllChallengeTargets.Add(reachXWithoutGroundSmashingTargets);
             manager.AllChallengeDescriptions.Add(template.ReachXWithoutGroundSmashing.ChallengeDescription);
             // The shown descriptions start as copies of the templates, with the X still in place,
             // until a set is picked.
