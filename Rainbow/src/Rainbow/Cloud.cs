@@ -172,7 +172,7 @@ namespace Rainbow
 
             // Upper limit on tail length, tied to the segment spacing: a spacing of 2 allows at
             // most 400.
-            float heighttt = xCap * 200.0f;
+            float tailLengthLimit = xCap * 200.0f;
             float reqHeightAtEnd = avgVel * GameParams.Active.TailEndHeight;
 
             float prog = incr;
@@ -201,23 +201,23 @@ namespace Rainbow
             // Life is mapped onto MinLife..MaxLife and sets where the tail length falls between
             // MinTailLength and MaxTailLength.
             float tVal = lifeRange.GetTValue(life);
-            float tailLength = Math.Min(lengthTail.Lerp(tVal), heighttt);
+            float tailLength = Math.Min(lengthTail.Lerp(tVal), tailLengthLimit);
 
             tailLength *= GameParams.Active.TailLengthMultiplierX;
 
-            TailSegment WAKA;
+            TailSegment oldestSegment;
 
             if (tailSegs.Count > 0)
             {
-                WAKA = tailSegs.Peek();
+                oldestSegment = tailSegs.Peek();
                 // Drops the oldest segments that are farther behind than tailLength, and stops
                 // when none is left.
-                while (Position.X - WAKA.pos.X > tailLength)
+                while (Position.X - oldestSegment.pos.X > tailLength)
                 {
                     tailSegs.Dequeue();
                     if (tailSegs.Count == 0)
                         break;
-                    WAKA = tailSegs.Peek();
+                    oldestSegment = tailSegs.Peek();
                 }
             }
 
@@ -248,28 +248,26 @@ namespace Rainbow
             int cnt = 0;
             float percentEnd;
             float xv;
-            float dummy;
-            TailSegment ts;
+            float xMid;
             foreach (TailSegment t in tailSegs)
             {
-                ts = t;
                 // Texture X moves across only the first half of the texture range. The coordinate
                 // stops at the midpoint once halfway along the queue.
                 percentEnd = Math.Min((float)cnt / (float)(tailSegs.Count), 0.5f);
                 xv = MathHelper.Lerp(xMin, xMax, percentEnd);
                 psPoses[cnt * 2] = new VertexPositionNormalTexture(
-                    new Vector3(ts.pos.X, ts.pos.Y - ts.height, ts.pos.Z), Vector3.Backward, new Vector2(xv, yMax));
+                    new Vector3(t.pos.X, t.pos.Y - t.height, t.pos.Z), Vector3.Backward, new Vector2(xv, yMax));
                 psPoses[cnt * 2 + 1] = new VertexPositionNormalTexture(
-                    new Vector3(ts.pos.X, ts.pos.Y + ts.height, ts.pos.Z), Vector3.Backward, new Vector2(xv, yMin));
+                    new Vector3(t.pos.X, t.pos.Y + t.height, t.pos.Z), Vector3.Backward, new Vector2(xv, yMin));
                 cnt++;
             }
 
             //Manages end of rainbow when it reaches the cloud
-            dummy = MathHelper.Lerp(xMin, xMax, 0.5f);
+            xMid = MathHelper.Lerp(xMin, xMax, 0.5f);
             psPoses[cnt * 2] = new VertexPositionNormalTexture(
-                    new Vector3(Position.X, Position.Y, Position.Z), Vector3.Backward, new Vector2(dummy, yMax));
+                    new Vector3(Position.X, Position.Y, Position.Z), Vector3.Backward, new Vector2(xMid, yMax));
             psPoses[cnt * 2 + 1] = new VertexPositionNormalTexture(
-                    new Vector3(Position.X, Position.Y, Position.Z), Vector3.Backward, new Vector2(dummy, yMin));
+                    new Vector3(Position.X, Position.Y, Position.Z), Vector3.Backward, new Vector2(xMid, yMin));
 
             #endregion
         }
@@ -360,10 +358,10 @@ namespace Rainbow
             //cloud spins
             Sprite.Translation = Position;
             // Normalizing a zero velocity gives NaN components, and those would reach Rotation.
-            Vector3 veggiesballsatemyfatnands = Velocity;
-            veggiesballsatemyfatnands.Normalize();
+            Vector3 direction = Velocity;
+            direction.Normalize();
             // Averages the new heading angle with last frame's rotation to smooth the spin.
-            Rotation = (Vector3Extensions.GetAngleBetween(Vector3.Right, veggiesballsatemyfatnands) + prevRotation) / 2f;
+            Rotation = (Vector3Extensions.GetAngleBetween(Vector3.Right, direction) + prevRotation) / 2f;
             Sprite.Rotation = Rotation;
             Sprite.Render(device, effect);
         }
