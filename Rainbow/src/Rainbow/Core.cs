@@ -265,8 +265,8 @@ namespace Rainbow
             ProjInfo = new ProjectionInfo();
 			// 0.7853982 rad is pi/4, a 45 degree vertical field of view; TanHalfViewAngle is
 			// tan(22.5 deg), about 0.4142.
-			ProjInfo.ViewAngle = 0.7853982f; // 0.785398 = 45 degree
-			ProjInfo.TanHalfViewAngle = (float)Math.Tan((double)((float)(0.5f * ProjInfo.ViewAngle)));
+			ProjInfo.ViewAngle = MathHelper.PiOver4; // 0.785398 = 45 degree
+			ProjInfo.TanHalfViewAngle = (float)Math.Tan(0.5f * ProjInfo.ViewAngle);
 			ProjInfo.ScreenDimensions = new Vector2(1280.0f, 720.0f);
 			// 1280 / 720 gives an aspect ratio of about 1.778; this must match the preferred back
 			// buffer size.

@@ -190,8 +190,7 @@ namespace Rainbow
         /// </summary>
         public object Clone()
         {
-            GameParams newParticleSystem = (GameParams)MemberwiseClone();
-            return newParticleSystem;
+            return MemberwiseClone();
         }
         #endregion
 
@@ -214,10 +213,10 @@ namespace Rainbow
         {
             //-------------------------------------------
             //Create the object instance.
-            GameParams gameObject = new GameParams();;
+            GameParams gameObject = new GameParams();
             //-------------------------------------------
             //Assigne properties in the template to this object.
-            Type templateType = ((Object)template).GetType();
+            Type templateType = template.GetType();
             Type gameObjectType = gameObject.GetType();
             // Properties are copied by reflection, so a new setting only needs a matching property
             // name on both the template and this class.

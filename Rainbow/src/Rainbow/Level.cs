@@ -192,9 +192,8 @@ namespace Rainbow
             // HillID is 1-based and picks a pair.
             bool isReversed = true;
 
-            foreach (Spline s in hill.curves)
+            foreach (Spline curve in hill.curves)
             {
-                Spline curve = s;
                 float length = curve.C1.X - curve.C0.X;
 
                 foreach (Hill.PowerUpInstance pu in hill.powerUps)
@@ -248,8 +247,7 @@ namespace Rainbow
                                 break;
 
                             Vector3 p = temp.Value.P.ToVector3();
-                            string key = "PickUp1";
-                            Rainbow.PickUp pu = Rainbow.PickUp.factory.Create(key);
+                            Rainbow.PickUp pu = Rainbow.PickUp.factory.Create("PickUp1");
                             // CalculateTangent returns the negated right normal. It is
                             // perpendicular to the slope, so the pickup is pushed off the surface
                             // along the ground normal and faces that way.
@@ -641,12 +639,7 @@ namespace Rainbow
             if (hill == null)
                 return null;
 
-            float? ret = hill.GetBottomAtX(x);
-
-            if (ret.HasValue)
-                return ret;
-
-            return null;
+            return hill.GetBottomAtX(x);
         }
 
         /// <summary>

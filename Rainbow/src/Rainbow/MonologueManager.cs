@@ -368,8 +368,7 @@ namespace Rainbow
         /// </summary>
         public object Clone()
         {
-            MonologueManager newMonologueManager = (MonologueManager)MemberwiseClone();
-            return newMonologueManager;
+            return MemberwiseClone();
         }
         #endregion
 

@@ -124,9 +124,7 @@ namespace Rainbow
     public object Clone()
     {
       // Shallow copy: the clone shares the same levels list and Level objects with the original.
-      Progression progression = (Progression)this.MemberwiseClone();
-
-      return progression;
+      return this.MemberwiseClone();
     }
 
     #endregion Cloneable

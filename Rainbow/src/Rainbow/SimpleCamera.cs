@@ -62,8 +62,7 @@ namespace Rainbow
 			// Finds where the pick ray through the screen point crosses z = zPos by interpolating
 			// between the near-plane and far-plane points. The ray must not be parallel to the
 			// plane, or the divisor is zero.
-			Vector3 result = Vector3.Lerp(leftBackScreenPos, rightFrontScreenPos, (zPos - leftBackScreenPos.Z) / (rightFrontScreenPos.Z - leftBackScreenPos.Z));
-			return result;
+			return Vector3.Lerp(leftBackScreenPos, rightFrontScreenPos, (zPos - leftBackScreenPos.Z) / (rightFrontScreenPos.Z - leftBackScreenPos.Z));
 		}
 	}
 }

@@ -37,8 +37,7 @@ namespace Rainbow
         {
             // Shallow copy: the timers are shared, so cloned buttons animate together unless given
             // new timers.
-            UIButton uiButton = (UIButton)this.MemberwiseClone();
-            return uiButton;
+            return this.MemberwiseClone();
         }
         #endregion
 
@@ -131,7 +130,7 @@ namespace Rainbow
             if (scale > 0f)
             {
                 Core.spriteBatch.Draw(this.Sprite.Texture, hitBox,
-                            new Nullable<Rectangle>(this.Sprite.Region.Value), Color.White,
+                            this.Sprite.Region.Value, Color.White,
                             0, Vector2.Zero, SpriteEffects.None, GameParams.Active.UIDepth);
             }
         }
