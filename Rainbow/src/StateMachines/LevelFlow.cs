@@ -414,9 +414,8 @@ namespace StateMachines
                     // curve_index counts curves within one hill. Markers go only on odd curves,
                     // i.e. every other control end point.
                     int curve_index = 0;
-                    foreach (Firewood.Spline spline in hill.curves)
+                    foreach (Firewood.Spline s in hill.curves)
                     {
-                        Firewood.Spline s = spline;
                         // offset is the running sum of curve widths across every level. It is the
                         // horizontal distance used to compare against stored scores.
                         offset += s.C1.X - s.C0.X;
@@ -641,7 +640,7 @@ namespace StateMachines
             }
 
 
-            // Every angel in the list must be active at once for the AllAngels distance to count.
+            // Every angel in the list must be active at once for the TravelXWith3Angels distance to count.
             bool allAngelsActive = true;
             foreach (AngelPowerUp angelPowerUp in angelPowerUpList)
             {
@@ -826,7 +825,7 @@ namespace StateMachines
 
                             //set challenge checks
                             numTimesLeftGroundBeforeCloudTouch++;
-                            // Taking off twice without reaching the line breaks the double-touch
+                            // Taking off twice without reaching the line breaks the in-a-row
                             // streak.
                             if (numTimesLeftGroundBeforeCloudTouch > 1)
                             {
@@ -849,7 +848,7 @@ namespace StateMachines
 
                     //increment challenges
                     Core.challengeManager.IncrimentChallenge(ChallengeTypes.CloudTouchXTimes, 1);
-                    // DoubleCloudTouches keeps growing until two takeoffs pass without a touch or
+                    // GetXCloudTouchesInARow keeps growing until two takeoffs pass without a touch or
                     // the run ends.
                     Core.challengeManager.IncrimentChallenge(ChallengeTypes.GetXCloudTouchesInARow, 1);
                     currentCloudTouchesInARow ++;
@@ -1232,8 +1231,6 @@ namespace StateMachines
         public void OnGroundSmash()
         {
             // Every smash halves the max-speed multiplier until the next power-up restores it.
-            float vmag = cloud.Velocity.Length();
-
             cloud.SmashGround();
 
             Core.SetRumble(250, 1.0f, 0.0f);
@@ -1328,9 +1325,8 @@ namespace StateMachines
             float lowestHillHeight = 10000f;
             foreach (Hill hill in level.HillSections)
             {
-                foreach (Firewood.Spline spline in hill.curves)
+                foreach (Firewood.Spline s in hill.curves)
                 {
-                    Firewood.Spline s = spline;
                     if (s.C0.Y + hill.Position.Y < lowestHillHeight && s.C0.X + hill.Position.X > viewBounds.Left && s.C0.X + hill.Position.X < viewBounds.Right)
                     {
                         lowestHillHeight = s.C0.Y + hill.Position.Y;
@@ -1343,9 +1339,8 @@ namespace StateMachines
             }
             foreach (Hill hill in progression.levels[nextLevel].HillSections)
             {
-                foreach (Firewood.Spline spline in hill.curves)
+                foreach (Firewood.Spline s in hill.curves)
                 {
-                    Firewood.Spline s = spline;
                     if (s.C0.Y + hill.Position.Y < lowestHillHeight && s.C0.X + hill.Position.X > viewBounds.Left && s.C0.X + hill.Position.X < viewBounds.Right)
                     {
                         lowestHillHeight = s.C0.Y + hill.Position.Y;
@@ -2133,7 +2128,7 @@ namespace StateMachines
             SoundManager.SetMusicLoopVolume("Audio\\BasicLoop", 1.0f);
             // All sound instances are silenced, including the power-up loops.
             SoundManager.SilenceAllSoundInstances();
-            // Single-run and double-touch challenges don't carry over a death.
+            // The people-eaten and in-a-row counts don't carry over a death.
             Core.challengeManager.ClearProgressOnSpecificType(ChallengeTypes.EatXTotalPeople);
             Core.challengeManager.ClearProgressOnSpecificType(ChallengeTypes.GetXCloudTouchesInARow);
             Core.SetRumble(200, 0.3f, 1.0f);
