@@ -120,7 +120,7 @@ namespace StateMachines
         /// Returns a new instance with no sprites, buttons or timers. Initialize must run on the
         /// clone before any state method uses it.
         /// </summary>
-        public System.Object Clone()
+        public object Clone()
         {
             return new GameFlow();
         }
@@ -510,14 +510,14 @@ namespace StateMachines
                             // Quit. Moving down from the last entry wraps to Start.
                             if (Guide.IsTrialMode)
                             {
-                                if ((int)this.CurrentMainMenuSelection < 6)
+                                if (this.CurrentMainMenuSelection < EMainMenuSelections.BuyFullVersion)
                                     this.CurrentMainMenuSelection++;
                                 else
                                     this.CurrentMainMenuSelection = EMainMenuSelections.Start;
                             }
                             else
                             {
-                                if ((int)this.CurrentMainMenuSelection < 5)
+                                if (this.CurrentMainMenuSelection < EMainMenuSelections.Quit)
                                     this.CurrentMainMenuSelection++;
                                 else
                                     this.CurrentMainMenuSelection = EMainMenuSelections.Start;
@@ -534,14 +534,14 @@ namespace StateMachines
                             // matching the limits used when moving down.
                             if (Guide.IsTrialMode)
                             {
-                                if ((int)this.CurrentMainMenuSelection > 0)
+                                if (this.CurrentMainMenuSelection > EMainMenuSelections.Start)
                                     this.CurrentMainMenuSelection--;
                                 else
                                     this.CurrentMainMenuSelection = EMainMenuSelections.BuyFullVersion;
                             }
                             else
                             {
-                                if ((int)this.CurrentMainMenuSelection > 0)
+                                if (this.CurrentMainMenuSelection > EMainMenuSelections.Start)
                                     this.CurrentMainMenuSelection--;
                                 else
                                     this.CurrentMainMenuSelection = EMainMenuSelections.Quit;
@@ -954,7 +954,7 @@ namespace StateMachines
 
                         // There are four settings rows (0 to 3). Moving past either end wraps
                         // around.
-                        if ((int)this.CurrentSettingsSelection < 3)
+                        if (this.CurrentSettingsSelection < ESettingsSelections.TutorialReminderToggle)
                             this.CurrentSettingsSelection++;
                         else
                             this.CurrentSettingsSelection = ESettingsSelections.MusicVolume;
@@ -968,7 +968,7 @@ namespace StateMachines
                     {
                         #region Moving Up
 
-                        if ((int)this.CurrentSettingsSelection > 0)
+                        if (this.CurrentSettingsSelection > ESettingsSelections.MusicVolume)
                             this.CurrentSettingsSelection--;
                         else
                             this.CurrentSettingsSelection = ESettingsSelections.TutorialReminderToggle;
