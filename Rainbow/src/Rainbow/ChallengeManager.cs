@@ -422,9 +422,9 @@ namespace Rainbow
 
         public bool IsAllChallengesFinalComplete()
         {
-            foreach (bool flag in this.AllChallengeFinalComplete)
+            foreach (bool isFinalComplete in this.AllChallengeFinalComplete)
             {
-                if (!flag)
+                if (!isFinalComplete)
                 {
                     return false;
                 }
